@@ -1,0 +1,9 @@
+using System;
+
+namespace BELLERO.BTM
+{
+    /// <summary>
+    /// Raised when a scan line starts.
+    /// </summary>
+    public delegate void ScanLineLaunchedDelegate(object sender, EventArgs e);
+}

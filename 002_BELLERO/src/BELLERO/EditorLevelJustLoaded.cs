@@ -1,0 +1,9 @@
+using System;
+
+namespace BELLERO
+{
+    /// <summary>
+    /// Raised after the editor finishes loading a level.
+    /// </summary>
+    public delegate void EditorLevelJustLoaded(object sender, EventArgs e);
+}

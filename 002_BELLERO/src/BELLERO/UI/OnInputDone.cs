@@ -1,0 +1,9 @@
+using System;
+
+namespace BELLERO.UI
+{
+    /// <summary>
+    /// Raised when input is finished.
+    /// </summary>
+    public delegate void OnInputDone(object sender, EventArgs e);
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace BELLERO.UI
+{
+    /// <summary>
+    /// Raised when a selection is canceled.
+    /// </summary>
+    public delegate void OnSelectionCanceled(object sender, EventArgs e);
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace BELLERO.UI
+{
+    /// <summary>
+    /// Raised when validation takes place.
+    /// </summary>
+    public delegate void OnValidation(object sender, EventArgs e);
+}
