@@ -5,10 +5,7 @@ namespace BELLERO
     using Microsoft.Xna.Framework.Graphics;
     using org.flixel;
     using System;
-    using BELLERO.DebugDraw;
-    using BELLERO.Particle;
     using BELLERO.Managers.BTM.Particle;
-    using BELLERO.Common;
 
     /// <summary>
     /// Base for actor behaviours. It holds typed parameters in lazily created dictionaries, one per

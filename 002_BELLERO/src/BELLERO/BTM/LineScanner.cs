@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
 using org.flixel;
-using org.flixel.@event;
 
 using BELLERO.Managers.BTM;
-using BELLERO.Managers.Essentials;
 using BELLERO.Tween;
 using BELLERO.Util;
 

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using org.flixel;
-using org.flixel.@event;
 
 using BELLERO.Util;
 using BELLERO.Managers;

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using m2.core;
-using m2.graphics;
-using m2.vecmath;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 

@@ -7,8 +7,6 @@ using BELLERO;
 using BELLERO.BTM;
 using BELLERO.Managers.BTM;
 using BELLERO.Util;
-using BELLERO.Managers.BTM.UI;
-using org.flixel.@event;
 using BELLERO.Behaviours;
 using BELLERO.Managers.BTM.Particle;
 

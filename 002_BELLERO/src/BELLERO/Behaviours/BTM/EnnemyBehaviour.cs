@@ -4,8 +4,6 @@ using org.flixel;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using BELLERO.Managers.BTM;
-using BELLERO.Core;
-using BELLERO.BehavioursDatas.BTM;
 
 
 namespace BELLERO.Behaviours.BTM

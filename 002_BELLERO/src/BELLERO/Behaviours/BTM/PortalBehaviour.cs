@@ -4,7 +4,6 @@ using BELLERO.Managers.BTM;
 using BELLERO.BTM;
 using BELLERO.Util;
 using Microsoft.Xna.Framework.Graphics;
-using BELLERO.Tutorial;
 
 namespace BELLERO.Behaviours.BTM
 {

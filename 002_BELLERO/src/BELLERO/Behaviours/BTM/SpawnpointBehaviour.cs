@@ -1,14 +1,5 @@
-using ACGame.Actor;
-using ACGame.ActorBehaviours;
-using ACGame.Enums;
-using ACGame.Helpers;
-using ACGame.Managers;
-using ACGAme.Helpers;
 using org.flixel;
 using Microsoft.Xna.Framework;
-using ACGame.Maths;
-using ACGAme.Communication;
-using ACGame.Sound;
 using BELLERO.Managers.BTM;
 using BELLERO.BTM;
 using System.Collections.Generic;

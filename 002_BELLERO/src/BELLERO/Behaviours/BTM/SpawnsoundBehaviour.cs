@@ -1,4 +1,3 @@
-using ContentLibLight;
 using org.flixel;
 using BELLERO.UI;
 using BELLERO.Util;

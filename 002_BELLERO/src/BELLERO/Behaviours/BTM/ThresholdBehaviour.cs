@@ -14,7 +14,6 @@ using Microsoft.Xna.Framework.Audio;
 using org.flixel;
 
 using BELLERO.BTM;
-using BELLERO.Utils;
 using BELLERO.Managers.BTM;
 using Microsoft.Xna.Framework.Graphics;
 #endregion

@@ -12,13 +12,9 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 
 using org.flixel;
-using org.flixel.events;
-using org.flixel.obsolete;
 
 using BELLERO;
-using BELLERO.Core;
 using BELLERO.BTM;
-using BELLERO.Utils;
 using BELLERO.Managers.BTM;
 #endregion
 namespace BELLERO.Behaviours.BTM

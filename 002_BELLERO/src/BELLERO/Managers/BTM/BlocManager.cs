@@ -4,7 +4,6 @@ using System.Linq;
 using BELLERO.BTM;
 using org.flixel;
 using Microsoft.Xna.Framework;
-using BELLERO.BTM.Base;
 using BELLERO.Util;
 
 namespace BELLERO.Managers.BTM

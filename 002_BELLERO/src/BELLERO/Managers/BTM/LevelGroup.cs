@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 
-using BELLERO.Storage;
 
 namespace BELLERO.Managers.BTM
 {

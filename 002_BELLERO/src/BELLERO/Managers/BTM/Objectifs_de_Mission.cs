@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using org.flixel;
 using Microsoft.Xna.Framework;
-using BELLERO.Engine.Core;
-using BELLERO.Engine.Level;
-using BELLERO.GameStates;
-using BELLERO.Engine;
 
 namespace BELLERO.Managers.BTM
 {

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.GamerServices;
 using System.Threading;
 
-using BELLERO.Component;
 
 namespace BELLERO.Managers.BTM
 {

@@ -11,12 +11,7 @@ using Microsoft.Xna.Framework.Input;
 using BELLERO;
 using BELLERO.Managers;
 using BELLERO.Managers.BTM;
-using BELLERO.Managers.CutScenes;
-using BELLERO.Managers.GUI;
 using BELLERO.BTM;
-using BELLERO.BTM.Missions;
-using BELLERO.GUI.BTM;
-using BELLERO.Math;
 
 namespace BELLERO.States.BTM
 {
