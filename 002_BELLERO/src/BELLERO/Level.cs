@@ -175,7 +175,7 @@ namespace BELLERO
 			get { return Mode == Level.eLevelMode.eLevelMode_Test || Mode == Level.eLevelMode.eLevelMode_Play; }
 		}
 
-		protected BELLERO.editor.Editor m_editor = null;
+		private BELLERO.editor.Editor m_editor = null;
 		protected Actor 			m_player = null;
 		public Actor 				MainPlayer
 		{
@@ -1210,7 +1210,7 @@ namespace BELLERO
 		}
 
 		protected uint m_lastUpdateFrameId = 0;
-		protected MenuEditor  m_menu = null;
+		private MenuEditor  m_menu = null;
         protected PauseFakeState m_pauseMenu = null;
 
 		protected void _handleInput()

@@ -69,12 +69,12 @@ namespace BELLERO
 
                     }
 
-                    public void init(Behaviours.BTM.Behaviour _emitter, BelleroGroup _group)
+                    public void init(BELLERO.Behaviour _emitter, BelleroGroup _group)
                     {
                         _init(_emitter, _group);
                     }
 
-                    protected void _init(Behaviours.BTM.Behaviour _emitter, BelleroGroup _group)
+                    protected void _init(BELLERO.Behaviour _emitter, BelleroGroup _group)
                     {
                         Actor.eActorMaterial materialEnum = Actor.eActorMaterial.eActorMaterial_Unknown;
                         Array.Clear(m_finished, 0, m_finished.Length);

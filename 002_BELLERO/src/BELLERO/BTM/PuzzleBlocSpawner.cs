@@ -101,7 +101,7 @@ namespace BELLERO.BTM
             get { return m_bLineScan; }
         }
         protected bool m_bLineScan = true;
-        protected LineScanner m_lineScanner;
+        private LineScanner m_lineScanner;
 
         protected float m_timeStickDownElapsed = 0.0f;
         protected float m_timeStickDownElapsedTotal = 0.0f;

@@ -4,7 +4,7 @@ namespace BELLERO.Tween
 {	
     internal class AngleTweener : Tweener
 	{
-		public AngleTweener(TweenManager _manager, TweenerUtils.Tweenable tweenable, float start, float end, float time, EaseType easeType, float _delay, EventHandler<EventArgs> _callbackFunctionOrNill)
+		public AngleTweener(TweenManager _manager, Tweenable tweenable, float start, float end, float time, EaseType easeType, float _delay, EventHandler<EventArgs> _callbackFunctionOrNill)
             : base(_manager, tweenable, time, easeType, _delay, _callbackFunctionOrNill)
 		{
 			m_start = start;

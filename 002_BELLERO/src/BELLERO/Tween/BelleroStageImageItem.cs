@@ -9,7 +9,7 @@ namespace BELLERO.Tween
     /// Stage item driven by tweens. The sprite base acts as an anchor, and render() keeps the inner
     /// sprite or text centred on it.
     /// </summary>
-    internal class BelleroStageImageItem : org.flixel.FlxSprite, TweenerUtils.Tweenable
+    internal class BelleroStageImageItem : org.flixel.FlxSprite, Tweenable
     {
         enum Type
         {

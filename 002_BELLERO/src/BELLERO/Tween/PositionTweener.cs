@@ -17,14 +17,14 @@ namespace BELLERO.Tween
 		/// <summary>
 		/// The most simple tweener, supports position tweens.
 		/// </summary>
-		public PositionTweener(TweenManager _manager, TweenerUtils.Tweenable tweenable, Vector2 start, Vector2 end, float time, EaseType easeType, float _delay, EventHandler<EventArgs> _callbackFunctionOrNill)
+		public PositionTweener(TweenManager _manager, Tweenable tweenable, Vector2 start, Vector2 end, float time, EaseType easeType, float _delay, EventHandler<EventArgs> _callbackFunctionOrNill)
             : base(_manager, tweenable, time, easeType, _delay, _callbackFunctionOrNill)
 		{
 			m_start = start;
 			m_end = end;
 		}
 		
-		protected void Init(TweenManager _manager, TweenerUtils.Tweenable tweenable, Vector2 start, Vector2 end, float time, EaseType easeType)
+		protected void Init(TweenManager _manager, Tweenable tweenable, Vector2 start, Vector2 end, float time, EaseType easeType)
 		{}
 		
 		public override void SetValue(float p)

@@ -348,11 +348,11 @@ namespace BELLERO.Tween
         }
 
         /// <summary>
-        /// Removes the usage of TweenerUtils.Tweenable from Tweening.
+        /// Removes the usage of Tweenable from Tweening.
         /// </summary>
         /// <param name="_tweenable"></param>
         /// <see>Break</see>
-        public void RemoveTweenableLooped(TweenerUtils.Tweenable _tweenable)
+        public void RemoveTweenableLooped(Tweenable _tweenable)
         {
             // Only ping-pong or looping tweeners on this item are marked. One-shot tweens on it
             // keep running.
@@ -373,11 +373,11 @@ namespace BELLERO.Tween
         }
 
         /// <summary>
-        /// Removes the usage of TweenerUtils.Tweenable from Tweening.
+        /// Removes the usage of Tweenable from Tweening.
         /// </summary>
         /// <param name="_tweenable"></param>
         /// <see>Break</see>
-        public void RemoveTweenable(TweenerUtils.Tweenable _tweenable)
+        public void RemoveTweenable(Tweenable _tweenable)
         {
             for (int i = 0; i < m_activeTweeners.Count; i++)
             {

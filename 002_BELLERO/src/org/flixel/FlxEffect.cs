@@ -163,7 +163,7 @@ namespace org.flixel
             else
             {
                 _layers[_curlayer] =
-                    new Color(_layers[_curlayer].R, _layers[_curlayer].G, _layers[_curlayer].B, 0);
+                    new Color(_layers[_curlayer].R, _layers[_curlayer].G, _layers[_curlayer].B, (byte)0);
 
                 _curlayer--;
             }

@@ -18,8 +18,8 @@ namespace org.flixel
 		protected float _delay;
 		protected EventHandler<FlxEffectCompletedEvent> _complete;
         private bool m_bFadeOut = true;
-        FlxEffectCompletedEvent m_fadeOutEvent = new FlxEffectCompletedEvent(FlxEffectCompletedEvent.EffectType.FadeOut);
-        FlxEffectCompletedEvent m_fadeInEvent = new FlxEffectCompletedEvent(FlxEffectCompletedEvent.EffectType.FadeIn);
+        FlxEffectCompletedEvent m_fadeOutEvent = new FlxEffectCompletedEvent(EffectType.FadeOut);
+        FlxEffectCompletedEvent m_fadeInEvent = new FlxEffectCompletedEvent(EffectType.FadeIn);
 		public FlxFade()
             : base(0, 0)
         {
