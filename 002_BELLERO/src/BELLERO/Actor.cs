@@ -73,6 +73,8 @@ namespace BELLERO {
             eGenericMessage_BigJump,
             eGenericMessage_ActorInitDefaultColor,
             eGenericMessage_EatingBlocContact,
+            eGenericMessage_AllowEnemies,
+            eGenericMessage_ForbidEnemies,
         };
 
         public enum eSpecialFlag
@@ -116,9 +118,11 @@ namespace BELLERO {
 			eActorMaterial_Dirt, // no more used but only for compatibility with old level don't remove !
 			eActorMaterial_Iron,
 			eActorMaterial_Gold,
+			eActorMaterial_Ore_E = eActorMaterial_Gold, // alias, not a material: the drill upgrade tier 2 (UpdateDrillStep02)
 			eActorMaterial_Diamond,
 			eActorMaterial_Ruby,
 			eActorMaterial_Jade,
+			eActorMaterial_Ore_I = eActorMaterial_Jade, // alias, not a material: the drill upgrade tier 3 (UpdateDrillStep03)
 			eActorMaterial_Tnt,
 			eActorMaterial_Obsidian,
 			eActorMaterial_WhiteChocolate,
@@ -150,6 +154,15 @@ namespace BELLERO {
 			eActorMaterial_Text,
             eActorMaterial_Paint,
 			eActorMaterial_COUNT,
+		};
+
+		/// <summary>
+		/// The drill steps as material ids, the same thresholds as UpdateDrillStep01/02/03.
+		/// </summary>
+		public enum eActorMatId {
+			eActorMatId_DrillStep01 = (int)eActorMaterial.eActorMaterial_Wood,
+			eActorMatId_DrillStep02 = (int)eActorMaterial.eActorMaterial_Gold,
+			eActorMatId_DrillStep03 = (int)eActorMaterial.eActorMaterial_Jade,
 		};
 
 		/// <summary>
@@ -998,7 +1011,7 @@ namespace BELLERO {
 			{ return getTop(); }
 		}
 		
-		public void handleGenericMessage( eGenericMessage _message , Actor _sender  )
+		public void handleGenericMessage( eGenericMessage _message , Actor _sender = null )
 		{
 			if ( m_behaviours != null )
 			{

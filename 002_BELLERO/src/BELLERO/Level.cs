@@ -1863,7 +1863,7 @@ namespace BELLERO
 		/// actor is removed at once. Removing from the physics or player layer also removes it from
 		/// the active iso layer.
 		/// </summary>
-		public void removeActorFromLayer(BelleroGroup _layer, Actor _actor, bool _direct)
+		public void removeActorFromLayer(BelleroGroup _layer, Actor _actor, bool _direct = false)
 		{
 			if(!_direct)
 			{

@@ -59,7 +59,7 @@ namespace BELLERO
                         m_bClampNumMaterial = _bClampNumMaterial;
                         // The surplus counters exist only in community mode. Outside it clamping
                         // is forced on, so an unclamped instance always has them.
-                        if (BTM.GameVars.GameCommunityMode())
+                        if (BELLERO.BTM.GameVars.GameCommunityMode())
                         {
                             m_hiddenActorMaterialExraCount = new int[Actor.NumCollectableMat];
                         } else
@@ -95,7 +95,7 @@ namespace BELLERO
                         }
 
 
-                        foreach (KeyValuePair<string, Behaviours.BTM.BehaviourParameter<int>> kvp in _emitter.IntParamsDictionary)
+                        foreach (KeyValuePair<string, BELLERO.BehaviourParameter<int>> kvp in _emitter.IntParamsDictionary)
                         {
                             value = kvp.Value.getValue();
                             materialName = kvp.Key;
@@ -227,7 +227,7 @@ namespace BELLERO
                         if (_allFinished())
                         {
                             m_manager.stopMPartEmitter(this);
-                            if (BTM.GameVars.GameCommunityMode())
+                            if (BELLERO.BTM.GameVars.GameCommunityMode())
                             {
                                 // Surplus is credited only after every visible block has landed.
                                 // Each count is zeroed so it is never credited twice. When

@@ -291,7 +291,7 @@ namespace BELLERO.BTM
                     if (levelinfo.Done)
                     {
                         BELLERO.Managers.BTM.LevelGroup lg = m_contoller.Level.Group;
-                        if (lg != null && lg.Flag == BELLERO.Managers.BTM.LevelGroup.eGroupFlag.eGroupFlag_Main)
+                        if (lg != null && lg.Id == precompiler.MACRO.MAIN_AVENTURE_NAME)
                         {
                             if (levelinfo.BTMFound)
                             {

@@ -513,6 +513,10 @@ namespace BELLERO.BTM
         {
             get { return _OneOverTileStep; }
         }
+        /// <summary>
+        /// Turns a colour byte into a 0..1 alpha.
+        /// </summary>
+        public const float OneOver255 = 1f / 255f;
 
         public static float LineBlinkingTime
         {

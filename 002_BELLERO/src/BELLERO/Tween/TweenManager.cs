@@ -58,7 +58,7 @@ namespace BELLERO.Tween
 		/// <param name="end">Store position if Tweenable object</param>
 		/// <param name="time">Total tweening time</param>
         /// <param name="_delay">Delay in seconds before effect starts</param>
-        public void ToPosition(Tweenable _tweenable, Vector2 end, float time, EaseType easeType, float _delay, EventHandler<EventArgs> _callbackFunctionOrNill)
+        public void ToPosition(Tweenable _tweenable, Vector2 end, float time, EaseType easeType = EaseType.EASE_INOUTSIN, float _delay = 0, EventHandler<EventArgs> _callbackFunctionOrNill = null)
 		{
             // The start is the item's position at the moment of this call.
             PositionTweener tweener = new PositionTweener(this, _tweenable, _tweenable.GetTweenPosition(), end, time, easeType, _delay, _callbackFunctionOrNill); 
@@ -89,7 +89,7 @@ namespace BELLERO.Tween
         /// <param name="end"></param>
         /// <param name="time"></param>
         /// <param name="_delay">Delay in seconds before effect starts</param>
-        public void ToScale(Tweenable _tweenable, Vector2 end, float time, EaseType easeType, float _delay, EventHandler<EventArgs> _callbackFunctionOrNill)
+        public void ToScale(Tweenable _tweenable, Vector2 end, float time, EaseType easeType = EaseType.EASE_INOUTSIN, float _delay = 0, EventHandler<EventArgs> _callbackFunctionOrNill = null)
         {
             ScaleTweener tweener = new ScaleTweener(this, _tweenable, _tweenable.GetTweenScale(), end, time, easeType, _delay, _callbackFunctionOrNill); 
             m_activeTweeners.Add(tweener);
@@ -150,7 +150,7 @@ namespace BELLERO.Tween
         /// <param name="_time"></param>
         /// <param name="_delay"></param>
         /// <param name="_callbackFunctionOrNill">(object sender, EventArgs e) callback called when tween completed</param>
-        public void ToAlpha(Tweenable _tweenable, float end, float time, EaseType easeType, float _delay, EventHandler<EventArgs> _callbackFunctionOrNill)
+        public void ToAlpha(Tweenable _tweenable, float end, float time, EaseType easeType = EaseType.EASE_INOUTSIN, float _delay = 0, EventHandler<EventArgs> _callbackFunctionOrNill = null)
         {
             AlphaTweener tweener = new AlphaTweener(this, _tweenable, _tweenable.GetTweenAlpha(), end, time, easeType, _delay, _callbackFunctionOrNill); 
             m_activeTweeners.Add(tweener);
@@ -179,7 +179,7 @@ namespace BELLERO.Tween
         /// <param name="end"></param>
         /// <param name="_time"></param>
         /// <param name="_delay"></param>
-        public void ToAngle(Tweenable _tweenable, float end, float time, EaseType easeType, float _delay, EventHandler<EventArgs> _callbackFunctionOrNill)
+        public void ToAngle(Tweenable _tweenable, float end, float time, EaseType easeType = EaseType.EASE_INOUTSIN, float _delay = 0, EventHandler<EventArgs> _callbackFunctionOrNill = null)
         {
             AngleTweener tweener = new AngleTweener(this, _tweenable, _tweenable.GetTweenAngle(), end, time, easeType, _delay, _callbackFunctionOrNill); 
             m_activeTweeners.Add(tweener);

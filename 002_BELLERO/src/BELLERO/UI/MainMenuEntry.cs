@@ -124,7 +124,7 @@ namespace BELLERO.UI
             set { m_altTextIdOrNil = value; }
         }
 
-        public MainMenuEntry(int _id, BelleroGroup _layer, TweenManager _tweenMgr,eType _type,string _mainTextIdOrNil,string _argumentsOrNil,string _animBarOrNil)
+        public MainMenuEntry(int _id, BelleroGroup _layer, TweenManager _tweenMgr,eType _type,string _mainTextIdOrNil,string _argumentsOrNil = null,string _animBarOrNil = null)
         {
             m_id = _id;
             m_tweenManager = _tweenMgr;

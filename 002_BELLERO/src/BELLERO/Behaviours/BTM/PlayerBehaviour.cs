@@ -1583,7 +1583,7 @@ namespace BELLERO.Behaviours.BTM
         }
 
         //------------------------------------------------------//
-        public override void handleGenericMessage(Actor.eGenericMessage _message, Actor _sender)
+        public override void handleGenericMessage(Actor.eGenericMessage _message, Actor _sender = null)
         {
             switch (_message)
             {

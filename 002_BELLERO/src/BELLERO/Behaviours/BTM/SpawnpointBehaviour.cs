@@ -166,7 +166,7 @@ namespace BELLERO.Behaviours.BTM
         /// For slimes the marker faces the same way the spawned slime will move: 0 faces right, any
         /// other value faces left.
         /// </summary>
-        public virtual void onParamsChanged()
+        public override void onParamsChanged()
         {
             switch (m_spawnType)
             {
@@ -213,13 +213,13 @@ namespace BELLERO.Behaviours.BTM
 			                GameVars.MaxDrillableMatId = -1;
 			                break;
 		                case 2:
-			                GameVars.MaxDrillableMatId = ((int)(ACGame.Actor.Actor.UpdateDrillStep01));
+			                GameVars.MaxDrillableMatId = ((int)(Actor.UpdateDrillStep01));
 			                break;
 		                case 3:
-			                GameVars.MaxDrillableMatId = ((int)(ACGame.Actor.Actor.UpdateDrillStep02));
+			                GameVars.MaxDrillableMatId = ((int)(Actor.UpdateDrillStep02));
 			                break;
 		                case 4:
-			                GameVars.MaxDrillableMatId = ((int)(ACGame.Actor.Actor.UpdateDrillStep03));
+			                GameVars.MaxDrillableMatId = ((int)(Actor.UpdateDrillStep03));
 			                break;
 	                }
                 }

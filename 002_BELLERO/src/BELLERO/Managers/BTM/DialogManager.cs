@@ -127,7 +127,7 @@ namespace BELLERO.Managers.BTM
         /// Only selects the dialog and sounds; nothing shows until the next update handles the
         /// Starting state. A null sound falls back to the default one.
         /// </summary>
-        public void startDialog( string _dialogId, FlxSound _sndEntranceOrNil, FlxSound _sndExitOrNil, FlxSound _sndValidOrNil )
+        public void startDialog( string _dialogId, FlxSound _sndEntranceOrNil = null, FlxSound _sndExitOrNil = null, FlxSound _sndValidOrNil = null )
         {
             m_dialog = DialogDataBase.Instance.getDialog( _dialogId );
             m_sndEntrance = (_sndEntranceOrNil!=null) ? _sndEntranceOrNil : m_sndEntranceDefault;

@@ -67,7 +67,7 @@ namespace BELLERO.States.BTM
         //---------------------------------------------------------------------
         /// Function called once when instance created
         //---------------------------------------------------------------------
-        public MenuMainState(bool _bFadeIn, bool _bCcheckAch)
+        public MenuMainState(bool _bFadeIn, bool _bCcheckAch = false)
             : base()
         {
             m_bFadeIn = _bFadeIn;
