@@ -22,7 +22,7 @@ namespace org.flixel
         private string m_text = "";
         private string[] m_lines = { "" };
 
-        public FlxJustification alignment { get; set; } = FlxJustification.Left;
+        public FlxJustification alignment { get; set; } = FlxJustification.Center;
         public Color shadow { get; set; } = Color.Black;
         public bool UseShadow { get; set; }
         public float ShadowOffset { get; set; } = 1f;
