@@ -11,6 +11,13 @@ namespace BELLERO.Tests
     [Collection("Game")]
     public class ContentStepTests
     {
+        readonly GameFixture m_game;
+
+        public ContentStepTests(GameFixture _game)
+        {
+            m_game = _game;
+        }
+
         [Fact]
         public void ListedTextureLoadsAtItsSize()
         {
@@ -20,9 +27,7 @@ namespace BELLERO.Tests
             File.WriteAllText(Path.Combine(source, "textures.txt"), "# asset width height\nbellero/gfx/sample tile 40 24\n");
             Assert.Equal(0, ContentStep.Program.Main(new[] { source, root }));
 
-            using Game game = new Game();
-            ((IGraphicsDeviceManager)new GraphicsDeviceManager(game)).CreateDevice();
-            Texture2D texture = new ContentManager(game.Services, root).Load<Texture2D>("bellero/gfx/sample tile");
+            Texture2D texture = new ContentManager(m_game.Game.Services, root).Load<Texture2D>("bellero/gfx/sample tile");
             Assert.Equal(new Point(40, 24), new Point(texture.Width, texture.Height));
         }
     }

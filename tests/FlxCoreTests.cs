@@ -9,6 +9,13 @@ namespace BELLERO.Tests
     [Collection("Game")]
     public class FlxCoreTests
     {
+        readonly GameFixture m_game;
+
+        public FlxCoreTests(GameFixture _game)
+        {
+            m_game = _game;
+        }
+
         class CountingObject : FlxObject
         {
             public int updates;
@@ -19,12 +26,9 @@ namespace BELLERO.Tests
             }
         }
 
-        /// <summary>
-        /// FlxG.elapsed is set by FlxGame only; the tests set it through its non-public setter.
-        /// </summary>
         static void SetElapsed(float _seconds)
         {
-            typeof(FlxG).GetProperty("elapsed").SetValue(null, _seconds);
+            FlxG.elapsed = _seconds;
         }
 
         /// <summary>
@@ -51,11 +55,8 @@ namespace BELLERO.Tests
         [Fact]
         public void FramesAreCutRowByRowAndAnAnimationStepsThroughThemThenFinishes()
         {
-            using (Game game = new Game())
             {
-                GraphicsDeviceManager manager = new GraphicsDeviceManager(game);
-                ((IGraphicsDeviceManager)manager).CreateDevice();
-                GraphicsDevice device = manager.GraphicsDevice;
+                GraphicsDevice device = m_game.Game.GraphicsDevice;
 
                 // Three 8x8 frames per row, two rows; frame i is filled with colours[i].
                 Color[] colours = { Color.Red, Color.Lime, Color.Blue, Color.Yellow, Color.Magenta, Color.Cyan };

@@ -10,6 +10,13 @@ namespace BELLERO.Tests
     [Collection("Game")]
     public class FlxGameTests
     {
+        readonly GameFixture m_game;
+
+        public FlxGameTests(GameFixture _game)
+        {
+            m_game = _game;
+        }
+
         class RecordingState : FlxState
         {
             private readonly string m_name;
@@ -42,11 +49,8 @@ namespace BELLERO.Tests
         [Fact]
         public void StateAssignedDuringAFrameSwitchesAtTheNextUpdate()
         {
-            using (FlxFactory game = new FlxFactory(new[] { "-f", "0" }))
             {
-                // Initialises the game and runs its first frame (the splash screen).
-                game.RunOneFrame();
-                FlxGame flxGame = game.Components.OfType<FlxGame>().Single();
+                FlxGame flxGame = m_game.Flx;
                 GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60.0));
                 List<string> log = new List<string>();
 

@@ -9,13 +9,14 @@ namespace BELLERO.Tests
     [Collection("Game")]
     public class TextAndMusicTests
     {
+        public TextAndMusicTests(GameFixture _game)
+        {
+        }
+
         [Fact]
         public void TextsFollowTheLanguageSwitch()
         {
-            using (FlxFactory game = new FlxFactory(new[] { "-f", "0" }))
             {
-                // The first frame gives FlxG its content manager, which reads Content/.
-                game.RunOneFrame();
                 TextDataBase texts = TextDataBase.Instance;
                 try
                 {

@@ -20,7 +20,7 @@ namespace org.flixel
         /// </summary>
         private const float MaxElapsed = 1f / 30f;
 
-        private FlxState m_state;
+        internal FlxState m_state;
         /// <summary>
         /// The frame is drawn here, then copied to the back buffer, scaled and shaken.
         /// </summary>
