@@ -7,7 +7,8 @@ namespace org.flixel
     /// <summary>
     /// Text in a box of the given width: one line per LineDelimiter, each placed left, centred or
     /// right inside the width, drawn in the sprite's colour, alpha and scale, with an optional
-    /// shadow behind. Its height is that of its lines.
+    /// shadow behind. Its height is that of its lines. It is fixed to the screen (scrollFactor
+    /// zero) until given another scroll factor.
     /// </summary>
     public class FlxText : FlxSprite
     {
@@ -44,6 +45,8 @@ namespace org.flixel
         {
             width = Width;
             text = Text;
+            // Texts are screen-fixed unless given a scroll factor (world texts set theirs).
+            scrollFactor = Vector2.Zero;
         }
 
         public string text
