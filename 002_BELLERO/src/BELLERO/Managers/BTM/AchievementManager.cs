@@ -82,8 +82,6 @@ namespace BELLERO.Managers.BTM
         /// </summary>
         public void unlockAchievement(string _ID)
         {
-            m_api.ResetAllStats(true);
-
             if (m_achievements != null && m_achievements.ContainsKey(_ID))
             {
                 var ach = m_achievements[_ID];
@@ -108,7 +106,6 @@ namespace BELLERO.Managers.BTM
         {
             var achievementsDef = new List<Achievement>(20);
             m_achievements = new Dictionary<string, Achievement>(20);
-            m_api.ResetAllStats(true);
             achievementsDef.Add(new Achievement("ACH_TETROBOT_1_0", false, false));
             achievementsDef.Add(new Achievement("ACH_TETROBOT_1_1", false, false));
             achievementsDef.Add(new Achievement("ACH_TETROBOT_1_2", false, false));
