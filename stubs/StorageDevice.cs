@@ -15,7 +15,7 @@ namespace Microsoft.Xna.Framework.Storage
         /// Where the containers live: the user's data folder (XDG data home on Linux). A test may
         /// point it elsewhere.
         /// </summary>
-        public static string RootPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BELLERO");
+        public static string RootPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "BELLERO");
 
         private StorageDevice()
         {

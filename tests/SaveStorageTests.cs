@@ -11,6 +11,7 @@ namespace BELLERO.Tests
     /// The game's SaveManager writing and reading slot saves through the storage stand-in, whose
     /// root points at a temp folder.
     /// </summary>
+    [Collection("Game")]
     public class SaveStorageTests : IDisposable
     {
         /// <summary>
@@ -33,6 +34,7 @@ namespace BELLERO.Tests
         const string SaveXml = "<Save saveVersion=\"1\"><Player /><LevelsGroups><LevelsGroup id=\"Main\" /></LevelsGroups></Save>";
 
         readonly string m_root = Path.Combine(Path.GetTempPath(), "bellero-storage-" + Guid.NewGuid().ToString("N"));
+        readonly string m_gameRoot = StorageDevice.RootPath;
 
         public SaveStorageTests()
         {
@@ -41,6 +43,7 @@ namespace BELLERO.Tests
 
         public void Dispose()
         {
+            StorageDevice.RootPath = m_gameRoot;
             if (Directory.Exists(m_root))
             {
                 Directory.Delete(m_root, true);
