@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Linq;
 using org.flixel;
 using BELLERO.Managers.BTM.Text;
@@ -47,12 +48,13 @@ namespace BELLERO.Managers.BTM
         }
 
         /// <summary>
-        /// False when _langageId is already the current language. Otherwise the texts are reloaded
-        /// and, with _bSavePreference, the choice is stored for checkReloadPreferences.
+        /// False when _langageId is already the current language or one the texts document does
+        /// not hold. Otherwise the texts are reloaded and, with _bSavePreference, the choice is
+        /// stored for checkReloadPreferences.
         /// </summary>
         public bool changeLangageId(string _langageId, bool _bSavePreference)
         {
-            if (_langageId == m_langageId)
+            if (_langageId == m_langageId || FlxG.Content.Load<XDocument>(TextsFilename).Descendants("Text").First().Attribute(_langageId) == null)
             {
                 return false;
             }

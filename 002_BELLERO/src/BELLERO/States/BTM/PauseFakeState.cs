@@ -86,6 +86,7 @@ namespace BELLERO.States.BTM
             m_title.y = TitlePosPercY * FlxG.height;
             m_title.scale = 2f;
             m_title.alignment = FlxJustification.Center;
+            m_title.scrollFactor = Vector2.Zero;
             m_title.visible = false;
             add(m_title); 
 
@@ -93,6 +94,7 @@ namespace BELLERO.States.BTM
             m_paused.scale = 2f;
             m_paused.text = TextDataBase.Instance.getText("TXT_PAUSED");
             m_paused.alignment = FlxJustification.Center;
+            m_paused.scrollFactor = Vector2.Zero;
             // Uses the label width after the text is assigned, so the fixed 200 wide box is
             // centered horizontally.
             m_paused.x = FlxG.width * 0.5f - m_paused.width * 0.5f;
