@@ -15,7 +15,7 @@ namespace ContentStep
         const string TextureReader = "Microsoft.Xna.Framework.Content.Texture2DReader";
         const string SoundReader = "Microsoft.Xna.Framework.Content.SoundEffectReader";
         const string FontFile = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
-        const int FontPixels = 24;
+        const int FontPixels = 12;
         const int FontTextureWidth = 512;
         // Reader 1 reads the font; the font's parts name readers 2 (texture), 3 (rectangles), 5 (chars), 7 (vectors).
         static readonly string[] FontReaders =
