@@ -116,9 +116,11 @@ namespace BELLERO.Util
             // Blank lines are dropped, so a run of line breaks yields no gap. An empty text gives
             // zero lines, and nothing is laid out or rendered.
             tbl = _text.Split(FlxText.LineDelimiter, StringSplitOptions.RemoveEmptyEntries);
-            m_texts = new FlxText[tbl.Length];
+            // The lines are built aside and shown whole: the launcher's loading thread changes
+            // this text while the game thread draws it.
+            FlxText[] texts = new FlxText[tbl.Length];
             FlxText txt = null;
-            for (int i = 0; i < m_texts.Length; i++)
+            for (int i = 0; i < texts.Length; i++)
             {
                 // Each line is as wide as the screen, so centring is done by FlxText alignment
                 // inside that box.
@@ -130,8 +132,9 @@ namespace BELLERO.Util
                 txt.UseSpecialBalises = true;
                 txt.ComposedText = true;
                 txt.UseShadow = false;
-                m_texts[i] = txt;
+                texts[i] = txt;
             }
+            m_texts = texts;
             _positionnateTexts();
         }
 
