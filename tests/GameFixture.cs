@@ -78,6 +78,20 @@ namespace BELLERO.Tests
             return _condition();
         }
 
+        /// <summary>A non-public instance field of the object, looked up through its base classes.</summary>
+        public static T Field<T>(object _owner, string _name)
+        {
+            for (Type type = _owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(_name, BindingFlags.NonPublic | BindingFlags.Instance);
+                if (info != null)
+                {
+                    return (T)info.GetValue(_owner);
+                }
+            }
+            throw new MissingFieldException(_name);
+        }
+
         public void Hold(Keys _key)
         {
             if (!s_keys.Contains(_key))

@@ -26,23 +26,10 @@ namespace BELLERO.Tests
             m_game = _game;
         }
 
-        static T field<T>(object _owner, string _name)
-        {
-            for (Type type = _owner.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(_name, BindingFlags.NonPublic | BindingFlags.Instance);
-                if (info != null)
-                {
-                    return (T)info.GetValue(_owner);
-                }
-            }
-            throw new MissingFieldException(_name);
-        }
-
         /// <summary>Plays a Main level and waits until its entrance portal has handed the player over.</summary>
         Level play(string _name)
         {
-            if (!field<bool>(ResourcesLibrary.Instance, "m_bLoaded"))
+            if (!GameFixture.Field<bool>(ResourcesLibrary.Instance, "m_bLoaded"))
             {
                 m_game.ReachMainMenu();
             }
@@ -50,7 +37,7 @@ namespace BELLERO.Tests
             Assert.True(m_game.RunUntil(() => m_game.State is PlayState state && state.Level != null && state.Level.Name == _name));
             m_game.Frames(10);
             Level level = ((PlayState)m_game.State).Level;
-            Assert.True(m_game.RunUntil(() => level.MainPlayer.visible && !field<bool>(level.MainPlayerBehaviour, "m_bPortalControl")));
+            Assert.True(m_game.RunUntil(() => level.MainPlayer.visible && !GameFixture.Field<bool>(level.MainPlayerBehaviour, "m_bPortalControl")));
             return level;
         }
 
@@ -127,7 +114,7 @@ namespace BELLERO.Tests
         {
             Level level = play("m02");
             PlayerBehaviour behaviour = level.MainPlayerBehaviour;
-            FlxObject target = field<FlxObject>(behaviour, "m_moveTarget");
+            FlxObject target = GameFixture.Field<FlxObject>(behaviour, "m_moveTarget");
 
             m_game.Hold(Keys.G);
             m_game.Frames(2);
@@ -155,7 +142,7 @@ namespace BELLERO.Tests
 
             Assert.True(drill(() => level.MainPlayerBehaviour.getCollectableAmount(Actor.eActorMaterial.eActorMaterial_IronOre) == 1));
             Assert.DoesNotContain(ore, level.LayerPhysics.members);
-            FlxText counter = field<FlxText[]>(level.MainPlayerBehaviour.MaterialHub, "m_txtCounter")[Actor.eActorMaterial.eActorMaterial_IronOre - Actor.eActorMaterial.eActorMaterial_Sand];
+            FlxText counter = GameFixture.Field<FlxText[]>(level.MainPlayerBehaviour.MaterialHub, "m_txtCounter")[Actor.eActorMaterial.eActorMaterial_IronOre - Actor.eActorMaterial.eActorMaterial_Sand];
             m_game.Frames(2);
             Assert.Equal("1", counter.text);
             Assert.True(counter.visible);
@@ -203,7 +190,7 @@ namespace BELLERO.Tests
             Level level = play("m01");
             Assert.False(LevelDataBase.Instance.getLevelInfo(level).Done);
             Actor trigger = level.LayerPlayer.members.OfType<Actor>().First(a => a.FriendlyName == "triggerDialog");
-            FlxText text = field<FlxText>(level.DialogManager, "m_txt");
+            FlxText text = GameFixture.Field<FlxText>(level.DialogManager, "m_txt");
 
             level.MainPlayer.x = trigger.getRight() + 4;
             Assert.True(m_game.RunUntil(() => text.visible, 10));

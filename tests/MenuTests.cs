@@ -26,19 +26,6 @@ namespace BELLERO.Tests
             m_game = _game;
         }
 
-        static T field<T>(object _owner, string _name)
-        {
-            for (Type type = _owner.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(_name, BindingFlags.NonPublic | BindingFlags.Instance);
-                if (info != null)
-                {
-                    return (T)info.GetValue(_owner);
-                }
-            }
-            throw new MissingFieldException(_name);
-        }
-
         /// <summary>Waits for the state, then past the time in which a menu ignores presses.</summary>
         T reach<T>(int _maxFrames = 900) where T : FlxState
         {
@@ -86,16 +73,16 @@ namespace BELLERO.Tests
 
             LevelGroup tracks = LevelDataBase.Instance.getLevelGroup("Tracks");
             int unlocked = tracks.LevelInfos.FindAll(info => info.Unlocked).Count;
-            MainMenuEntry[] entries = field<MainMenuEntry[]>(chapters, "m_menuEntries");
-            Assert.Equal((int)(unlocked * 100f / tracks.LevelInfos.Count) + "%", field<FlxText>(entries[2], "m_text").text);
+            MainMenuEntry[] entries = GameFixture.Field<MainMenuEntry[]>(chapters, "m_menuEntries");
+            Assert.Equal((int)(unlocked * 100f / tracks.LevelInfos.Count) + "%", GameFixture.Field<FlxText>(entries[2], "m_text").text);
 
             // Left from the first chapter wraps to the last, right comes back.
             m_game.Press(Keys.Left);
-            Assert.Equal(2, field<int>(chapters, "m_menuEntrySelected"));
+            Assert.Equal(2, GameFixture.Field<int>(chapters, "m_menuEntrySelected"));
             m_game.Press(Keys.Right);
             m_game.Press(Keys.Space);
             LevelSelectionState hub = reach<LevelSelectionState>();
-            Assert.Equal("Main", field<LevelGroup>(hub, "m_levelGroup").Id);
+            Assert.Equal("Main", GameFixture.Field<LevelGroup>(hub, "m_levelGroup").Id);
 
             m_game.Press(Keys.V);
             reach<MenuChapterSelectionState>();
@@ -109,13 +96,13 @@ namespace BELLERO.Tests
             start(new MenuMainState(false, false));
             m_game.Press(Keys.Right);
             m_game.Press(Keys.Space);
-            Assert.Equal("Chocolate", field<LevelGroup>(reach<LevelSelectionState>(), "m_levelGroup").Id);
+            Assert.Equal("Chocolate", GameFixture.Field<LevelGroup>(reach<LevelSelectionState>(), "m_levelGroup").Id);
             m_game.Press(Keys.V);
             reach<MenuMainState>();
 
             m_game.Press(Keys.Down);
             m_game.Press(Keys.Space);
-            Assert.Equal("BonusFeatured", field<LevelGroup>(reach<LevelSelectionState>(), "m_levelGroup").Id);
+            Assert.Equal("BonusFeatured", GameFixture.Field<LevelGroup>(reach<LevelSelectionState>(), "m_levelGroup").Id);
             Assert.Equal(GameMode.GameMode_OnlineContent, GameVars.GameMode());
             m_game.Press(Keys.V);
             reach<MenuMainState>();
@@ -125,15 +112,15 @@ namespace BELLERO.Tests
         public void HubBrowsesWithStickAndShouldersAndAStartsTheLevel()
         {
             LevelSelectionState hub = start(new LevelSelectionState(false, "Main", "m01"));
-            Assert.Equal(1, field<int>(hub, "m_selectedLevelId"));
+            Assert.Equal(1, GameFixture.Field<int>(hub, "m_selectedLevelId"));
 
             step(Keys.Right);
-            Assert.Equal(2, field<int>(hub, "m_selectedLevelId"));
+            Assert.Equal(2, GameFixture.Field<int>(hub, "m_selectedLevelId"));
             step(Keys.N);
-            Assert.Equal(7, field<int>(hub, "m_selectedLevelId"));
+            Assert.Equal(7, GameFixture.Field<int>(hub, "m_selectedLevelId"));
             step(Keys.B);
             step(Keys.Left);
-            Assert.Equal(1, field<int>(hub, "m_selectedLevelId"));
+            Assert.Equal(1, GameFixture.Field<int>(hub, "m_selectedLevelId"));
 
             m_game.Press(Keys.Space);
             PlayState play = reach<PlayState>();
@@ -152,11 +139,11 @@ namespace BELLERO.Tests
                 locked.Unlocked = false;
                 last.Unlocked = true;
                 LevelSelectionState hub = start(new LevelSelectionState(false, "Main", "INTRO"));
-                FlxText name = field<FlxText>(hub, "m_txtLevelName");
+                FlxText name = GameFixture.Field<FlxText>(hub, "m_txtLevelName");
 
                 step(Keys.Left);
                 step(Keys.B);
-                Assert.Equal(0, field<int>(hub, "m_selectedLevelId"));
+                Assert.Equal(0, GameFixture.Field<int>(hub, "m_selectedLevelId"));
 
                 step(Keys.Right);
                 step(Keys.Right);
@@ -168,7 +155,7 @@ namespace BELLERO.Tests
                 step(Keys.N);
                 step(Keys.N);
                 step(Keys.N);
-                Assert.Equal(11, field<int>(hub, "m_selectedLevelId"));
+                Assert.Equal(11, GameFixture.Field<int>(hub, "m_selectedLevelId"));
                 Assert.Equal(TextDataBase.Instance.getText("TXT_NOT_IN_TRIAL"), name.text);
                 m_game.Press(Keys.Space);
                 m_game.Frames(40);
@@ -192,9 +179,9 @@ namespace BELLERO.Tests
                 m_game.Press(Keys.Space);
 
                 LevelInfo track = LevelDataBase.Instance.getLevelInfo("level01|level01_add", "Tracks");
-                Assert.Equal(new[] { "level01", "level01_add" }, field<string[]>(MusicManager.Instance, "m_trackIds"));
+                Assert.Equal(new[] { "level01", "level01_add" }, GameFixture.Field<string[]>(MusicManager.Instance, "m_trackIds"));
                 Assert.True(track.Done);
-                Assert.Equal(TextDataBase.Instance.getText("TXT_TRACKS_PLAYING") + track.BTM.GameName, field<FlxText>(hub, "m_txtLevelName").text);
+                Assert.Equal(TextDataBase.Instance.getText("TXT_TRACKS_PLAYING") + track.BTM.GameName, GameFixture.Field<FlxText>(hub, "m_txtLevelName").text);
             }
             finally
             {
@@ -261,7 +248,7 @@ namespace BELLERO.Tests
                 m_game.Press(Keys.Right);
                 m_game.Press(Keys.Space);
                 Assert.True(m_game.RunUntil(() => m_game.State is SettingsState && m_game.State != before));
-                Assert.Equal("Réglages", field<FlxText>(m_game.State, "m_txtTitle").text);
+                Assert.Equal("Réglages", GameFixture.Field<FlxText>(m_game.State, "m_txtTitle").text);
 
                 TextDataBase.Instance.LangageId("en", true);
                 TextDataBase.Instance.checkReloadPreferences();
@@ -292,7 +279,7 @@ namespace BELLERO.Tests
             m_game.Press(Keys.F1);
             m_game.Frames(15);
             Assert.True(play.Level.Pause);
-            FlxText title = field<FlxText>(field<PauseFakeState>(play.Level, "m_pauseMenu"), "m_title");
+            FlxText title = GameFixture.Field<FlxText>(GameFixture.Field<PauseFakeState>(play.Level, "m_pauseMenu"), "m_title");
             Assert.Equal(mainLevel("m01").FriendlyName, title.text);
             Assert.InRange(title.getScreenXY().Y, 0f, FlxG.height - title.height);
 
@@ -304,7 +291,7 @@ namespace BELLERO.Tests
             m_game.Frames(15);
             m_game.Press(Keys.V);
             LevelSelectionState hub = reach<LevelSelectionState>();
-            Assert.Equal(1, field<int>(hub, "m_selectedLevelId"));
+            Assert.Equal(1, GameFixture.Field<int>(hub, "m_selectedLevelId"));
         }
 
         [Fact]
@@ -313,17 +300,17 @@ namespace BELLERO.Tests
             start(new LevelSelectionState(false, "Main", "INTRO"));
             m_game.Press(Keys.Space);
             CinematicReplayState cinematic = reach<CinematicReplayState>();
-            Assert.Equal("INTRO", field<string>(cinematic, "m_cinematicId"));
+            Assert.Equal("INTRO", GameFixture.Field<string>(cinematic, "m_cinematicId"));
 
             m_game.Press(Keys.F1);
-            object stage = field<object>(cinematic, "m_cinematic");
-            float left = field<float>(stage, "m_duration");
+            object stage = GameFixture.Field<object>(cinematic, "m_cinematic");
+            float left = GameFixture.Field<float>(stage, "m_duration");
             m_game.Frames(15);
-            Assert.Equal(left, field<float>(stage, "m_duration"));
+            Assert.Equal(left, GameFixture.Field<float>(stage, "m_duration"));
 
             m_game.Press(Keys.Space);
             m_game.Frames(10);
-            Assert.True(field<float>(stage, "m_duration") < left);
+            Assert.True(GameFixture.Field<float>(stage, "m_duration") < left);
 
             m_game.Press(Keys.F1);
             m_game.Frames(15);
@@ -339,7 +326,7 @@ namespace BELLERO.Tests
             m_game.Press(Keys.Up);
             m_game.Press(Keys.Space);
             CinematicReplayState credits = reach<CinematicReplayState>();
-            Assert.Equal("CREDITS", field<string>(credits, "m_cinematicId"));
+            Assert.Equal("CREDITS", GameFixture.Field<string>(credits, "m_cinematicId"));
 
             m_game.Frames(300);
             Assert.Same(credits, m_game.State);

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using BELLERO.BTM;
@@ -35,7 +34,7 @@ namespace BELLERO.Tests
             FlxG.state = new SplashScreenState();
             Assert.True(m_game.RunUntil(() => m_game.State is LauncherState));
             LauncherState launcher = (LauncherState)m_game.State;
-            FlxText pressStart = (FlxText)typeof(LauncherState).GetField("m_pressAny", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(launcher);
+            FlxText pressStart = GameFixture.Field<FlxText>(launcher, "m_pressAny");
             Assert.True(m_game.RunUntil(() => pressStart.visible));
             Assert.Equal(TextDataBase.Instance.getText("TXT_PRESS_START"), pressStart.text);
 
