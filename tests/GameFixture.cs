@@ -78,6 +78,12 @@ namespace BELLERO.Tests
             return _condition();
         }
 
+        /// <summary>The one save container (a folder named by the game) under a storage root.</summary>
+        public static string SaveContainer(string _root)
+        {
+            return Directory.GetDirectories(_root).Single();
+        }
+
         /// <summary>A non-public instance field of the object, looked up through its base classes.</summary>
         public static T Field<T>(object _owner, string _name)
         {

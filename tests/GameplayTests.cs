@@ -237,7 +237,7 @@ namespace BELLERO.Tests
                 Assert.True(m_game.RunUntil(() => LevelDataBase.Instance.getLevelInfo(level).Done, 300));
                 Assert.True(next.Unlocked);
 
-                string save = Path.Combine(m_game.SaveRoot, "Blocks That Matter Save", "Slot01", "BTMsave.sav");
+                string save = Path.Combine(GameFixture.SaveContainer(m_game.SaveRoot), "Slot01", "BTMsave.sav");
                 Assert.True(m_game.RunUntil(() => File.Exists(save) && File.ReadAllText(save).Contains("id=\"m03\""), 300));
                 Assert.Matches("<Level id=\"m02\"[^>]* done=\"1\"", File.ReadAllText(save));
 

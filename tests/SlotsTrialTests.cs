@@ -72,11 +72,17 @@ namespace BELLERO.Tests
         {
             readonly string m_root = StorageDevice.RootPath;
             readonly string m_slot = LoginManager.Instance.currentSlotName();
-            public readonly string Root = Path.Combine(Path.GetTempPath(), "bellero-slots-" + Guid.NewGuid().ToString("N"), "Blocks That Matter Save");
+            readonly string m_ownRoot = Path.Combine(Path.GetTempPath(), "bellero-slots-" + Guid.NewGuid().ToString("N"));
+
+            /// <summary>The save container the game made under this root.</summary>
+            public string Root
+            {
+                get { return GameFixture.SaveContainer(m_ownRoot); }
+            }
 
             public OwnSaves()
             {
-                StorageDevice.RootPath = Path.GetDirectoryName(Root);
+                StorageDevice.RootPath = m_ownRoot;
                 LoginManager.Instance.currentSlotName("Slot01");
                 _mainLevel(1).Done = true;
             }
@@ -329,7 +335,8 @@ namespace BELLERO.Tests
         [Fact]
         public void AchievementsRunThroughTheBlankApiAndWithTheXnaApiShowANoticeAndStayInTheirFile()
         {
-            string file = Path.Combine(StorageDevice.RootPath, "Blocks That Matter Save", "AchievementsUnlocked");
+            _mainMenu();
+            string file = Path.Combine(GameFixture.SaveContainer(StorageDevice.RootPath), "AchievementsUnlocked");
             AchievementManager.Instance().unlockAchievement("ACH_CREDITS");
             Assert.True(AchievementManager.Instance().isAchievementUnlocked("ACH_CREDITS"));
             Assert.False(File.Exists(file));
