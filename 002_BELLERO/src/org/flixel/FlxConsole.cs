@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace org.flixel
@@ -40,7 +39,6 @@ namespace org.flixel
             if (m_text == null)
             {
                 m_text = new FlxText(8, 8, FlxG.width - 16);
-                m_text.scrollFactor = Vector2.Zero;
             }
             m_text.text = string.Join("\n", m_lines);
             m_text.render(_spriteBatch);

@@ -32,10 +32,6 @@ namespace org.flixel
         private float m_fadeTimer;
         private bool m_bFadingIn;
 
-        public FlxSound()
-        {
-        }
-
         public float volume
         {
             get { return m_volume; }

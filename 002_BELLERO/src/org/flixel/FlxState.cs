@@ -13,10 +13,6 @@ namespace org.flixel
         private FlxGroup m_defaultGroup = new FlxGroup();
         private List<FlxGroup> m_overallGroups = new List<FlxGroup>();
 
-        public FlxState()
-        {
-        }
-
         public FlxGroup defaultGroup
         {
             get { return m_defaultGroup; }
