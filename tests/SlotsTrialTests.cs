@@ -28,11 +28,6 @@ namespace BELLERO.Tests
             m_game = _game;
         }
 
-        static object _field(object _owner, Type _type, string _name)
-        {
-            return _type.GetField(_name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(_owner);
-        }
-
         static LevelInfo _mainLevel(int _index)
         {
             return LevelDataBase.Instance.getLevelGroup("Main").LevelInfos[_index];
@@ -119,7 +114,7 @@ namespace BELLERO.Tests
                 m_game.Press(Keys.X);
                 Assert.True(m_game.RunUntil(() => m_game.State is LevelSelectionState));
                 m_game.Frames(2);
-                FlxText progress = (FlxText)_field(m_game.State, typeof(LevelSelectionState), "m_txtGameName");
+                FlxText progress = GameFixture.Field<FlxText>(m_game.State, "m_txtGameName");
                 Assert.Equal(TextDataBase.Instance.getText("TXT_PROGRESSION") + LoginManager.Instance.getCompletionString(1), progress.text);
                 Assert.StartsWith("0%", LoginManager.Instance.getCompletionString(1));
                 Assert.False(LoginManager.Instance.getCompletionString(0).StartsWith("0%"));
@@ -135,7 +130,7 @@ namespace BELLERO.Tests
                 FlxG.state = new LevelSelectionState(false, "SaveSlots", null);
                 Assert.True(m_game.RunUntil(() => m_game.State is LevelSelectionState));
                 m_game.Frames(5);
-                FlxText label = (FlxText)_field(m_game.State, typeof(LevelSelectionState), "m_txtLevelName");
+                FlxText label = GameFixture.Field<FlxText>(m_game.State, "m_txtLevelName");
 
                 m_game.Press(Keys.C);
                 Assert.Equal(TextDataBase.Instance.getText("TXT_CONFIRM"), label.text);
@@ -155,7 +150,7 @@ namespace BELLERO.Tests
                 m_game.Frames(10);
                 m_game.Press(Keys.C);
                 m_game.Press(Keys.C);
-                Assert.True(m_game.RunUntil(() => !(bool)_field(m_game.State, typeof(LevelSelectionState), "m_bLaunchingLevel")));
+                Assert.True(m_game.RunUntil(() => !GameFixture.Field<bool>(m_game.State, "m_bLaunchingLevel")));
                 Assert.Equal(1, LoginManager.Instance.currentSlotId());
                 Assert.Equal("SLOT 2", label.text);
             }
@@ -166,7 +161,7 @@ namespace BELLERO.Tests
         {
             FlxG.state = new LauncherState();
             Assert.True(m_game.RunUntil(() => m_game.State is LauncherState));
-            FlxText trialInfo = (FlxText)_field(m_game.State, typeof(LauncherState), "m_txtTrialInfo");
+            FlxText trialInfo = GameFixture.Field<FlxText>(m_game.State, "m_txtTrialInfo");
             Assert.True(m_game.RunUntil(() => trialInfo.text.Length > 0));
             Assert.Equal(TextDataBase.Instance.getText("TXT_TRIAL_INFO"), trialInfo.text);
             m_game.Frames(30);
@@ -181,7 +176,7 @@ namespace BELLERO.Tests
             m_game.Release(Keys.C);
             m_game.Frames(5);
             Assert.Same(menu, m_game.State);
-            Assert.True(((FlxSprite)_field(menu, typeof(TemplateGameMenu), "m_buttonRightTop")).visible);
+            Assert.True((GameFixture.Field<FlxSprite>(menu, "m_buttonRightTop")).visible);
 
             _holdStartBack();
             Assert.True(m_game.RunUntil(() => m_game.State is PlayState));
@@ -209,11 +204,11 @@ namespace BELLERO.Tests
                 FlxG.state = new LevelSelectionState(false, "Main", "m09");
                 Assert.True(m_game.RunUntil(() => m_game.State is LevelSelectionState));
                 m_game.Frames(5);
-                FlxText label = (FlxText)_field(m_game.State, typeof(LevelSelectionState), "m_txtLevelName");
+                FlxText label = GameFixture.Field<FlxText>(m_game.State, "m_txtLevelName");
                 Assert.Equal(TextDataBase.Instance.getText("TXT_NOT_IN_TRIAL"), label.text);
 
                 m_game.Press(Keys.Space);
-                Assert.False((bool)_field(m_game.State, typeof(LevelSelectionState), "m_bLaunchingLevel"));
+                Assert.False(GameFixture.Field<bool>(m_game.State, "m_bLaunchingLevel"));
             }
             finally
             {
@@ -297,7 +292,7 @@ namespace BELLERO.Tests
             try
             {
                 _mainMenu();
-                FlxText corner = (FlxText)_field(m_game.State, typeof(TemplateGameMenu), "m_buttonRightTopText");
+                FlxText corner = GameFixture.Field<FlxText>(m_game.State, "m_buttonRightTopText");
                 Assert.Equal(TextDataBase.Instance.getText("TXT_SHARE_BTN"), corner.text);
                 FlxState menu = m_game.State;
                 m_game.Hold(Keys.C);
@@ -322,7 +317,7 @@ namespace BELLERO.Tests
             try
             {
                 Assert.True(m_game.RunUntil(() => m_game.State is PlayState));
-                Assert.False(((FlxSprite)_field(menu, typeof(TemplateGameMenu), "m_buttonRightTop")).visible);
+                Assert.False((GameFixture.Field<FlxSprite>(menu, "m_buttonRightTop")).visible);
                 Assert.Equal("THANKS", ((PlayState)m_game.State).Level.Name);
             }
             finally
@@ -360,7 +355,7 @@ namespace BELLERO.Tests
 
                 AchievementManager.Instance().unlockAchievement("ACH_80s");
                 m_game.Frames(2);
-                FlxText notice = (FlxText)_field(GameAPIManager.GameAPI(), typeof(XnaGameAPI), "m_achTitle");
+                FlxText notice = GameFixture.Field<FlxText>(GameAPIManager.GameAPI(), "m_achTitle");
                 Assert.True(notice.visible);
                 Assert.Equal("ACH_80s", notice.text);
                 Assert.True(m_game.RunUntil(() => File.ReadAllText(file) == "ACH_CREDITS;ACH_80s;", 30));
