@@ -234,9 +234,11 @@ namespace BELLERO.API
             {
                 if(m_toAdd.Count>0)
                 {
-                    for(int i=0 ; i < m_toAdd.Count ; ++i)
+                    string[] pending    = m_toAdd.ToArray();
+                    m_toAdd.Clear();
+                    for(int i=0 ; i < pending.Length ; ++i)
                     {
-                        this.SetAchievement(m_toAdd[i]);
+                        this.SetAchievement(pending[i]);
                     }
                 }
             }
@@ -305,6 +307,7 @@ namespace BELLERO.API
             if(_bEraseAchievementToo==true)
             {
                 m_achievementUnlocked.Clear();
+                m_bSaveNextFrame        = true;
             }
         }
         public int GetCloudAvailableSpace()
