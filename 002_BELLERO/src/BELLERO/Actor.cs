@@ -653,7 +653,7 @@ namespace BELLERO {
 		protected Vector4 m_bboxInit		= Vector4.Zero;
 		protected Vector4 m_bboxTweak		= Vector4.Zero;
 		public Vector4 BBoxInit
-		{ get { return m_bboxTweak; } }
+		{ get { return m_bboxInit; } }
 		public Vector4 BBoxTweak
 		{ get { return m_bboxTweak; } }
 		
@@ -946,7 +946,7 @@ namespace BELLERO {
 		public void checkCollisions()
 		{
 			
-			if ( m_behaviours.Count > 0 )
+			if ( m_behaviours != null && m_behaviours.Count > 0 )
 			{
 				foreach ( Behaviour beh in m_behaviours )
 				{
