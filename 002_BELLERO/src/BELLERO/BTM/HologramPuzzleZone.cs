@@ -150,8 +150,8 @@ namespace BELLERO.BTM
             {
                 FlxG.flash.start(Color.White);
 
-                m_hologramLastValidePosition.X = m_hologramZoneVisualCursor.x;
-                m_hologramLastValidePosition.Y = m_hologramZoneVisualCursor.y;
+                m_hologramLastValidePosition.X = m_hologramPosition.X;
+                m_hologramLastValidePosition.Y = m_hologramPosition.Y;
       
                 //Faire les changements
                 {
