@@ -878,9 +878,9 @@ namespace BELLERO.BTM
 
                     // Holding a direction shortens the tween step from 0.25 s down to 0.18 s over
                     // 1.25 s. Example: after 0.625 s held, Lerp gives 0.25 + (0.18 - 0.25) * 0.5 =
-                    // 0.215 s. Lerp does not clamp, so past 1.25 s the step keeps shrinking below
+                    // 0.215 s. The amount is clamped, so past 1.25 s the step stays at
                     // 0.18.
-                    m_maxTime = MathHelper.Lerp(m_maxTimeMax, m_maxTimeMin, m_timeElapsedTotal / m_timeElapsedToUseMin);
+                    m_maxTime = MathHelper.Lerp(m_maxTimeMax, m_maxTimeMin, MathHelper.Clamp(m_timeElapsedTotal / m_timeElapsedToUseMin, 0.0f, 1.0f));
                 }
                 else
                 {
