@@ -343,6 +343,7 @@ namespace BELLERO.BTM {
         if(_actor.Material == Actor.eActorMaterial.eActorMaterial_Paint) {
           // Multiplies the two colours channel by channel. 65025 is 255 times 255, so each product
           // falls in the range 0 to 1.
+          _actor.handleGenericMessage(Actor.eGenericMessage.eGenericMessage_ActorInitDefaultColor, null);
           _actor.color = new Color((GameVars.PuzzleColorStain.R * _actor.color.R) / 65025f, (GameVars.PuzzleColorStain.G * _actor.color.G) / 65025f, (GameVars.PuzzleColorStain.B * _actor.color.B) / 65025f);
         } else {
           _actor.color = GameVars.PuzzleColorStain;
