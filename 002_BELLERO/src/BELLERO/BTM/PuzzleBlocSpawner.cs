@@ -780,7 +780,7 @@ namespace BELLERO.BTM
         /// </summary>
         protected void _positionateInfoText(int _counter, Actor _actor)
         {
-            if (_counter <= m_arrBlocCountDownTexts.Length)
+            if (m_arrBlocCountDownTexts != null && _counter <= m_arrBlocCountDownTexts.Length)
             {
                 FlxText curText = m_arrBlocCountDownTexts[_counter - 1];
                 if (_actor != null)
