@@ -63,6 +63,10 @@ namespace BELLERO.Behaviours.BTM
 		
 		protected void _handleDrillMessage(Actor _sender)
 		{
+			if (m_bConsumed)
+			{
+				return;
+			}
 			// Order matters: the player gets the contents before the chest leaves physics and the
 			// bloc manager.
 			m_owner.Dying = true;
@@ -72,8 +76,7 @@ namespace BELLERO.Behaviours.BTM
 
 		protected void _destroy()
 		{
-			// Guard so a second drill message does not remove or unregister the chest twice;
-			// contents are still granted each time.
+			// Guard so a second drill message does not remove or unregister the chest twice.
 			if (!m_bConsumed)
 			{
 				m_bConsumed = true;
