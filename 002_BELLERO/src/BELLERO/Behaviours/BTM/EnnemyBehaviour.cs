@@ -360,7 +360,8 @@ namespace BELLERO.Behaviours.BTM
 
         protected void _handlePathLittleSlim()
         {
-            if (m_state == eEnnemyState.eEnnemyState_Dying || m_state == eEnnemyState.eEnnemyState_Died)
+            if (m_state == eEnnemyState.eEnnemyState_Dying || m_state == eEnnemyState.eEnnemyState_Died
+                || m_state == eEnnemyState.eEnnemyState_MoveSleeping)
                 return;
 
             if (m_state == eEnnemyState.eEnnemyState_None)
