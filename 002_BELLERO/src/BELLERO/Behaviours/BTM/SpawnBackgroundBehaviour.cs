@@ -37,11 +37,11 @@ namespace BELLERO.Behaviours.BTM
             m_background.loadGraphic(FlxG.Content.Load<Texture2D>("bellero/textures/" + getStringParameter("image")));
             m_background.scrollFactor = Vector2.Zero;
 
-            // Twice the number of whole tiles per screen, to cover the partial tiles on both sides
-            // of the offset. For example, a 320 px screen with 100 px tiles gives 2 * 3 = 6
-            // columns. A texture larger than the screen gives 0, and then nothing is drawn.
-            m_numTilex = 2 * (int)(FlxG.width / m_background.width);
-            m_numTiley = 2 * (int)(FlxG.height / m_background.height);
+            // The number of whole tiles per screen plus two, to cover the partial tiles on both sides
+            // of the offset. For example, a 320 px screen with 100 px tiles gives 3 + 2 = 5
+            // columns. A texture larger than the screen gives 2.
+            m_numTilex = (int)(FlxG.width / m_background.width) + 2;
+            m_numTiley = (int)(FlxG.height / m_background.height) + 2;
         }
 
         public override void deinit()
