@@ -220,6 +220,23 @@ namespace BELLERO.Tests
         }
 
         [Fact]
+        public void TheWorkshopOfALevelTriedFromTheEditorOpens()
+        {
+            GameMode mode = GameVars.GameMode();
+            GameVars.GameMode(GameMode.GameMode_LocalLevelEditor);
+            try
+            {
+                PlayerBehaviour player = play("m06", 1, 0);
+                give(player, Actor.eActorMaterial.eActorMaterial_GoldOre, 2);
+                Assert.True(m_game.RunUntil(() => player.PlayMode == PlayerBehaviour.ePlayerMode.ePlayerMode_ShowElement, 60));
+            }
+            finally
+            {
+                GameVars.GameMode(mode);
+            }
+        }
+
+        [Fact]
         public void TouchingASlimeHurtsAndTheNextTouchExplodes()
         {
             PlayerBehaviour player = play("m05");

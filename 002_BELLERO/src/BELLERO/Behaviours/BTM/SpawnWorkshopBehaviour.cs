@@ -411,6 +411,12 @@ namespace BELLERO.Behaviours.BTM
                 return;
             }
 
+            if (m_bNeedDeferredInit)
+            {
+                m_bNeedDeferredInit = false;
+                _init();
+            }
+
             switch (m_state)
             {
                 case SpawnWorkshopBehaviour.eWorkshopState.eWorkshopState_ShowItSelf:
