@@ -149,7 +149,7 @@ namespace BELLERO.Behaviours.BTM
                     }
 
                     // Once a check has triggered, later checks in this frame are skipped.
-                    if ( m_dialogState != eTriggerDialogState.eTriggerDialogState_Triggering )
+                    if ( m_dialogState == eTriggerDialogState.eTriggerDialogState_NotTriggered )
                     {
                         if ( m_bCheckTriggerHorizontally )
                         {
@@ -161,7 +161,7 @@ namespace BELLERO.Behaviours.BTM
                         }
                     }
 
-                    if ( m_dialogState != eTriggerDialogState.eTriggerDialogState_Triggering )
+                    if ( m_dialogState == eTriggerDialogState.eTriggerDialogState_NotTriggered )
                     {
                         if ( m_bCheckTriggerOnBoxCollision )
                         {
