@@ -266,8 +266,13 @@ namespace BELLERO.Managers.BTM.Particle
 
         public void emitterUseEnd(FlxEmitter _emitter)
         {
-            // This indexer throws if no pool exists for the id, which is the case when the emitter
+            // A pool is created here if none exists for the id, which is the case when the emitter
             // came from the factory and reserveEmitterTrigger was never called for that id.
+            if(!m_poolEmitter.ContainsKey(_emitter.Id))
+            {
+                m_poolEmitter[_emitter.Id] = new Stack<FlxEmitter>(20);
+            }
+
             m_poolEmitter[_emitter.Id].Push(_emitter);
             m_renderingGroup.remove(_emitter);
             m_activeManualEmitter.Remove(_emitter);
