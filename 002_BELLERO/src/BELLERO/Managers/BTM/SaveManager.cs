@@ -21,9 +21,10 @@ namespace BELLERO.Managers.BTM
         StorageDevice m_storageDevice;
 
         /// <summary>
-        /// A plain bool with no lock, so two threads can both see false and save at the same time.
+        /// Set while a save runs; saves are serialised through m_saveLock.
         /// </summary>
         bool m_bSavingInProgress = false;
+        private readonly object m_saveLock = new object();
         Save m_save;
         protected static SaveManager m_Instance;
 
@@ -174,14 +175,13 @@ namespace BELLERO.Managers.BTM
         protected void threadDelegateSave()
         {
 
-            if (m_bSavingInProgress == false)
+            lock (m_saveLock)
             {
                 m_bSavingInProgress = true;
                 this._saveGameData();
                 m_bSavingInProgress = false;
             }
-            // The callback runs even when the save was skipped because another one was running, so
-            // the caller may continue before any data is written.
+            // The callback runs after this save, which first waits for any save already running.
             if (m_callBackSaveDone != null)
             {
                 EventHandler<EventArgs> cb = m_callBackSaveDone;
