@@ -307,7 +307,8 @@ namespace BELLERO.Tween
                     // Reduces to t(2 - t). For example, t = 0.5 gives 0.75.
                     return -c * (l) * (t - 2) + b;
                 case EaseType.EASE_INOUTQUAD:
-                    if (l / 2 < 1) return c / 2 * ((l) * l) + b;
+                    l = t / (d / 2);
+                    if (l < 1) return c / 2 * ((l) * l) + b;
                     return -c / 2 * ((--l) * ((l) - 2) - 1) + b;
                 case EaseType.EASE_INSIN:
                     return (-c * (float)Math.Cos(t / d * (Math.PI / 2)) + c + b);
