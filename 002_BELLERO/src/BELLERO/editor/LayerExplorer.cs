@@ -332,7 +332,7 @@ namespace BELLERO.editor
         sprite.selfInit();
 
         sprite.Layer = _layer;
-        sprite.LayerList = m_editor.Level.LayerBackGround;
+        sprite.LayerList = _layerList;
 
         m_layerHud.add(sprite);
         m_layerSprites.Add(sprite);
