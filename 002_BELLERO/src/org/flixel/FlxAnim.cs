@@ -35,7 +35,7 @@ namespace org.flixel
 		public FlxAnim(string Name, int[] Frames, int FrameRate)
 		{
 			name = Name;
-			delay = _getFrameRate(FrameRate);
+			originalDelay = delay = _getFrameRate(FrameRate);
 			frames = Frames;
 			looped = true;
 		}
