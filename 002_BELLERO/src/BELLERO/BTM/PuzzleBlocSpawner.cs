@@ -1042,12 +1042,12 @@ namespace BELLERO.BTM
             // Auto-repeat for a held direction. The repeat interval is interpolated from 0.25 s
             // down to 0.1 s over m_timeFromBegToEnd (1 s) of continuous holding. For example,
             // after 0.5 s held, a step fires once more than 0.175 s have passed since the last
-            // one. Past 1 s the lerp factor goes above 1 and is not clamped.
+            // one. The lerp factor is clamped, so past 1 s the interval stays at 0.1 s.
             if (padLeft || padRight || padUp || padDown)
             {
                 m_timeStickDownElapsed       += FlxG.elapsed;
                 m_timeStickDownElapsedTotal  += FlxG.elapsed;
-                m_timeAutoStickMaxInterpol    = MathHelper.Lerp(m_timeAutoStickMaxBeg, m_timeAutoStickMaxEnd, m_timeStickDownElapsedTotal / m_timeFromBegToEnd);
+                m_timeAutoStickMaxInterpol    = MathHelper.Lerp(m_timeAutoStickMaxBeg, m_timeAutoStickMaxEnd, MathHelper.Clamp(m_timeStickDownElapsedTotal / m_timeFromBegToEnd, 0.0f, 1.0f));
                 if (m_timeStickDownElapsed > m_timeAutoStickMaxInterpol)
                 {
                     m_timeStickDownElapsed = 0.0f;
