@@ -921,7 +921,7 @@ namespace BELLERO
 						{
 							if(_puzzleColorize)
 							{
-								actor.color = new Color((int)((float)((float)actor.color.R)*((float)_color.R/255.0f)),(int)((float)((float)actor.color.G)*((float)_color.G/255.0f)),(int)((float)((float)actor.color.B)*((float)_color.B/255.0f)));
+								actor.color = new Color((int)(actor.color.R*(_color.R/255.0f)),(int)(actor.color.G*(_color.G/255.0f)),(int)(actor.color.B*(_color.B/255.0f)));
 							}							
 							else
 							{

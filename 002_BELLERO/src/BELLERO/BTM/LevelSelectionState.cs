@@ -340,8 +340,8 @@ namespace BELLERO.BTM
         // Perfect circle
             m_perfectCircle = new FlxSprite();
             m_perfectCircle.loadGraphic(FlxG.Content.Load<Texture2D>("bellero/textures/menus/menu_perfect"));
-            m_perfectCircle.x = FlxG.width * BtmMainPercX - ((float)m_perfectCircle.width) * 0.5f;
-            m_perfectCircle.y =  FlxG.height * BtmMainPercY - ((float)m_perfectCircle.height) * 0.5f;
+            m_perfectCircle.x = FlxG.width * BtmMainPercX - m_perfectCircle.width * 0.5f;
+            m_perfectCircle.y =  FlxG.height * BtmMainPercY - m_perfectCircle.height * 0.5f;
             m_perfectCircle.scale = BtmPerfectCircleScale;
             add(m_perfectCircle);
             m_perfectCircle.alpha = 0;
@@ -358,8 +358,8 @@ namespace BELLERO.BTM
                 m_parDoneIcon = new FlxSprite();
                 m_parDoneIcon.loadGraphic(FlxG.Content.Load<Texture2D>("bellero/textures/menus/Star_big"));
                 m_parDoneIcon.alpha = 0.0f;
-                m_parDoneIcon.x = FlxG.width * BtmMainPercX - ((float)m_parDoneIcon.width) * 0.5f + BtmParDoneTrackOffsetX;
-                m_parDoneIcon.y =  FlxG.height * BtmMainPercY - ((float)m_parDoneIcon.height) * 0.5f + BtmParDoneTrackOffsetY;
+                m_parDoneIcon.x = FlxG.width * BtmMainPercX - m_parDoneIcon.width * 0.5f + BtmParDoneTrackOffsetX;
+                m_parDoneIcon.y =  FlxG.height * BtmMainPercY - m_parDoneIcon.height * 0.5f + BtmParDoneTrackOffsetY;
                 m_parDoneIcon.scale = BtmParDoneScaleRegular;
                 add(m_parDoneIcon);
             }
@@ -371,8 +371,8 @@ namespace BELLERO.BTM
             m_lockedIcon = ResourcesLibrary.Instance.InstanciateSprite("BTMs_3");
             m_lockedIcon.play("9");
             m_lockedIcon.alpha = 0;
-            m_lockedIcon.x = FlxG.width * BtmMainPercX - ((float)m_lockedIcon.width) * 0.5f;
-            m_lockedIcon.y =  FlxG.height * BtmMainPercY - ((float)m_lockedIcon.height) * 0.5f;
+            m_lockedIcon.x = FlxG.width * BtmMainPercX - m_lockedIcon.width * 0.5f;
+            m_lockedIcon.y =  FlxG.height * BtmMainPercY - m_lockedIcon.height * 0.5f;
             m_lockedIcon.scale = BtmLockedScaleRegular;
             add(m_lockedIcon);
 
@@ -404,8 +404,8 @@ namespace BELLERO.BTM
             {
                 m_barMain.play("big"); 
             }
-            m_barMain.x = FlxG.width * BarMainPercX - ((float)m_barMain.width) * 0.5f;
-            m_barMain.y =  FlxG.height * BarMainPercY - ((float)m_barMain.height) * 0.5f;
+            m_barMain.x = FlxG.width * BarMainPercX - m_barMain.width * 0.5f;
+            m_barMain.y =  FlxG.height * BarMainPercY - m_barMain.height * 0.5f;
             add(m_barMain);
 
         // LEVEL Name
@@ -415,21 +415,21 @@ namespace BELLERO.BTM
 
             if (m_bTracksSelection)
             {
-                m_txtLevelName.x = FlxG.width * 0.5f - ((float)m_txtLevelName.width) * 0.5f;
+                m_txtLevelName.x = FlxG.width * 0.5f - m_txtLevelName.width * 0.5f;
             }
             else
             {
-                m_txtLevelName.x = FlxG.width * TextMainPercX - ((float)m_txtLevelName.width) * 0.5f;
+                m_txtLevelName.x = FlxG.width * TextMainPercX - m_txtLevelName.width * 0.5f;
             }
 
-            m_txtLevelName.y = FlxG.height * TextMainPercY - ((float)m_txtLevelName.height) * 0.5f;
+            m_txtLevelName.y = FlxG.height * TextMainPercY - m_txtLevelName.height * 0.5f;
 
             
             m_txtLevelNumber = new FlxText(0, 0, (int)(100.0f));
             m_txtLevelNumber.setFormat(null, 3, ColorText, FlxJustification.Center, ColorText);
             m_txtLevelNumber.text = "";
-            m_txtLevelNumber.x = FlxG.width * TextLvlNumPercX - ((float)m_txtLevelNumber.width) * 0.5f;
-            m_txtLevelNumber.y = FlxG.height * TextLvlNumPercY - ((float)m_txtLevelNumber.height) * 0.5f;
+            m_txtLevelNumber.x = FlxG.width * TextLvlNumPercX - m_txtLevelNumber.width * 0.5f;
+            m_txtLevelNumber.y = FlxG.height * TextLvlNumPercY - m_txtLevelNumber.height * 0.5f;
 
             add(m_txtLevelName);
             add(m_txtLevelNumber);
@@ -437,8 +437,8 @@ namespace BELLERO.BTM
         // Game Name
             m_txtGameName = new FlxText(0, 0, FlxG.width);
             m_txtGameName.setFormat(null, TextGameNameScale, ColorText, FlxJustification.Center, ColorText);
-            m_txtGameName.x = FlxG.width * TextGameNamePercX - ((float)m_txtLevelName.width) * 0.5f;
-            m_txtGameName.y = FlxG.height * TextGameNamePercY - ((float)m_txtLevelName.height) * 0.5f;
+            m_txtGameName.x = FlxG.width * TextGameNamePercX - m_txtLevelName.width * 0.5f;
+            m_txtGameName.y = FlxG.height * TextGameNamePercY - m_txtLevelName.height * 0.5f;
             
         // TM Game Name
             m_txtTM = new MultipleLinesText();
@@ -448,13 +448,13 @@ namespace BELLERO.BTM
     // Dev name
             m_txtDevelName = new FlxText(0, 0, FlxG.width);
             m_txtDevelName.setFormat(null, TextGameDevByScale, ColorText, FlxJustification.Center, ColorText);
-            m_txtDevelName.x = FlxG.width * TextGameDevByPercX - ((float)m_txtDevelName.width) * 0.5f;
-            m_txtDevelName.y = FlxG.height * TextGameDevByPercY - ((float)m_txtDevelName.height) * 0.5f;
+            m_txtDevelName.x = FlxG.width * TextGameDevByPercX - m_txtDevelName.width * 0.5f;
+            m_txtDevelName.y = FlxG.height * TextGameDevByPercY - m_txtDevelName.height * 0.5f;
 
             m_txtPlateform = new FlxText(0, 0, FlxG.width);
             m_txtPlateform.setFormat(null, TextGameAvailableOnScale, ColorText, FlxJustification.Center, ColorText);
-            m_txtPlateform.x = FlxG.width * TextGameAvailableOnPercX - ((float)m_txtPlateform.width) * 0.5f;
-            m_txtPlateform.y = FlxG.height * TextGameAvailableOnPercY - ((float)m_txtPlateform.height) * 0.5f;
+            m_txtPlateform.x = FlxG.width * TextGameAvailableOnPercX - m_txtPlateform.width * 0.5f;
+            m_txtPlateform.y = FlxG.height * TextGameAvailableOnPercY - m_txtPlateform.height * 0.5f;
 
             add(m_txtGameName);
             add(m_txtTM);

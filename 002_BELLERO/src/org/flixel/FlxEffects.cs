@@ -68,8 +68,8 @@ namespace org.flixel
                 // The offset is uniform in [-intensity*width, intensity*width), truncated, then
                 // multiplied by zoom. For example, intensity 0.01 on a 1280 width gives at most 12
                 // before zoom, or 24 at zoom 2.
-                x = (int)(FlxU.random() * _intensity * ((float)FlxG.width) * 2 - (_intensity * FlxG.width)) * _zoom;
-                y = (int)(FlxU.random() * _intensity * ((float)FlxG.height) * 2 - (_intensity * FlxG.height)) * _zoom;
+                x = (int)(FlxU.random() * _intensity * FlxG.width * 2 - (_intensity * FlxG.width)) * _zoom;
+                y = (int)(FlxU.random() * _intensity * FlxG.height * 2 - (_intensity * FlxG.height)) * _zoom;
             }
         }
 
