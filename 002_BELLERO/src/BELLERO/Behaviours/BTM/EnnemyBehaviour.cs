@@ -380,17 +380,17 @@ namespace BELLERO.Behaviours.BTM
             }
             else if (m_state == eEnnemyState.eEnnemyState_WaitingBetweenTwoBloc)
             {
-                int gridY, gridX;
-                m_owner.Level.BlocManager.getActorGridLocation(m_owner, out gridY, out gridX);
+                int gridCol, gridLine;
+                m_owner.Level.BlocManager.getActorGridLocation(m_owner, out gridCol, out gridLine);
 
-                // getActorGridLocation returns the row first, so gridY - 1 and gridY + 1 are the
+                // getActorGridLocation returns the column first, so gridCol - 1 and gridCol + 1 are the
                 // left and right neighbours. The slime leaves toward whichever side is free,
                 // preferring left.
-                if (!m_owner.Level.BlocManager.isBlocSlotOccupied(gridX, gridY - 1))
+                if (!m_owner.Level.BlocManager.isBlocSlotOccupied(gridLine, gridCol - 1))
                 {
                     m_state = eEnnemyState.eEnnemyState_MoveLeft;
                 }
-                else if (!m_owner.Level.BlocManager.isBlocSlotOccupied(gridX, gridY + 1))
+                else if (!m_owner.Level.BlocManager.isBlocSlotOccupied(gridLine, gridCol + 1))
                 {
                     m_state = eEnnemyState.eEnnemyState_MoveRight;
                 }
@@ -400,13 +400,13 @@ namespace BELLERO.Behaviours.BTM
                 {
                     if (isBurning())
                     {
-                        m_owner.Level.BlocManager.sendMessageToBlocId(gridX, gridY - 1, Actor.eGenericMessage.eGenericMessage_BurningBlocContact, m_owner);
-                        m_owner.Level.BlocManager.sendMessageToBlocId(gridX, gridY + 1, Actor.eGenericMessage.eGenericMessage_BurningBlocContact, m_owner);
+                        m_owner.Level.BlocManager.sendMessageToBlocId(gridLine, gridCol - 1, Actor.eGenericMessage.eGenericMessage_BurningBlocContact, m_owner);
+                        m_owner.Level.BlocManager.sendMessageToBlocId(gridLine, gridCol + 1, Actor.eGenericMessage.eGenericMessage_BurningBlocContact, m_owner);
                     }
                     else if (isEating())
                     {
-                        m_owner.Level.BlocManager.sendMessageToBlocId(gridX, gridY - 1, Actor.eGenericMessage.eGenericMessage_EatingBlocContact, m_owner);
-                        m_owner.Level.BlocManager.sendMessageToBlocId(gridX, gridY + 1, Actor.eGenericMessage.eGenericMessage_EatingBlocContact, m_owner);
+                        m_owner.Level.BlocManager.sendMessageToBlocId(gridLine, gridCol - 1, Actor.eGenericMessage.eGenericMessage_EatingBlocContact, m_owner);
+                        m_owner.Level.BlocManager.sendMessageToBlocId(gridLine, gridCol + 1, Actor.eGenericMessage.eGenericMessage_EatingBlocContact, m_owner);
                     }
 
                 }
@@ -425,7 +425,7 @@ namespace BELLERO.Behaviours.BTM
                     return;
                 }
 
-                int gridY, gridX, firstline, secondline;
+                int secondLine, gridLine, firstCol, secondCol;
                 float firstx, secondx, centerY;
 
                 centerY = m_owner.y + m_owner.height * 0.5f;
@@ -442,33 +442,32 @@ namespace BELLERO.Behaviours.BTM
                     firstx = m_owner.x + m_owner.width - 1;
                     secondx = m_owner.x + 1;
                 }
-                m_owner.Level.BlocManager.getPointGridLocationNoCheck(firstx, centerY, out firstline, out gridX);
-                // The output names are misleading here: gridX receives the column of the leading
-                // edge and gridY the column of the trailing edge, while firstline and secondline
-                // are the rows of each. The rest of this branch only reads gridX.
-                m_owner.Level.BlocManager.getPointGridLocationNoCheck(secondx, centerY, out secondline, out gridY);
+                m_owner.Level.BlocManager.getPointGridLocationNoCheck(firstx, centerY, out firstCol, out gridLine);
+                // firstCol and secondCol are the columns of the leading and trailing edges. Only
+                // the leading edge's line, gridLine, is read below.
+                m_owner.Level.BlocManager.getPointGridLocationNoCheck(secondx, centerY, out secondCol, out secondLine);
 
                 bool bLeft = (m_state == eEnnemyState.eEnnemyState_MoveLeft);
 
                 // This checks the slot just below the leading edge. If it holds a block, the slime
                 // has ground ahead. If not, the slime turns back in the else branch instead of
                 // walking off a ledge.
-                if (m_state == eEnnemyState.eEnnemyState_None || m_owner.Level.BlocManager.isBlocSlotOccupied(gridX - 1, firstline))
+                if (m_state == eEnnemyState.eEnnemyState_None || m_owner.Level.BlocManager.isBlocSlotOccupied(gridLine - 1, firstCol))
                 {
                     // A horizontal velocity of zero while on ground means the slime is pushed
                     // against something, so the slot in its walking direction is tested for a
                     // wall.
                     if (m_owner.velocity.X == 0)
                     {
-                        if (m_owner.Level.BlocManager.isBlocSlotOccupied(gridX, bLeft ? firstline - 1 : firstline + 1))
+                        if (m_owner.Level.BlocManager.isBlocSlotOccupied(gridLine, bLeft ? firstCol - 1 : firstCol + 1))
                         {
                             if (isBurning())
                             {
-                                m_owner.Level.BlocManager.sendMessageToBlocId(gridX, bLeft ? firstline - 1 : firstline + 1, Actor.eGenericMessage.eGenericMessage_BurningBlocContact, m_owner);
+                                m_owner.Level.BlocManager.sendMessageToBlocId(gridLine, bLeft ? firstCol - 1 : firstCol + 1, Actor.eGenericMessage.eGenericMessage_BurningBlocContact, m_owner);
                             }
                             else if (isEating())
                             {
-                                m_owner.Level.BlocManager.sendMessageToBlocId(gridX, bLeft ? firstline - 1 : firstline + 1, Actor.eGenericMessage.eGenericMessage_EatingBlocContact, m_owner);
+                                m_owner.Level.BlocManager.sendMessageToBlocId(gridLine, bLeft ? firstCol - 1 : firstCol + 1, Actor.eGenericMessage.eGenericMessage_EatingBlocContact, m_owner);
                             }
 
                             if (m_state != eEnnemyState.eEnnemyState_Dying)
@@ -476,7 +475,7 @@ namespace BELLERO.Behaviours.BTM
                                 // If there is a wall on both sides, the slime waits in place
                                 // instead of bouncing back and forth each frame. The waiting state
                                 // checks again every frame for a free side.
-                                if (m_owner.Level.BlocManager.isBlocSlotOccupied(gridX, bLeft ? firstline + 1 : firstline - 1))
+                                if (m_owner.Level.BlocManager.isBlocSlotOccupied(gridLine, bLeft ? firstCol + 1 : firstCol - 1))
                                 {
                                     m_state = eEnnemyState.eEnnemyState_WaitingBetweenTwoBloc;
                                 }
@@ -500,19 +499,19 @@ namespace BELLERO.Behaviours.BTM
                 }
 
                 {
-                    int linemin, linemax;
+                    int colMin, colMax;
 
-                    // The two edges can fall on different rows, and the loop needs them in
+                    // The two edges can fall in different columns, and the loop needs them in
                     // increasing order to cover every cell under the body.
-                    if (firstline > secondline)
+                    if (firstCol > secondCol)
                     {
-                        linemin = secondline;
-                        linemax = firstline;
+                        colMin = secondCol;
+                        colMax = firstCol;
                     }
                     else
                     {
-                        linemin = firstline;
-                        linemax = secondline;
+                        colMin = firstCol;
+                        colMax = secondCol;
                     }
 
 
@@ -526,12 +525,12 @@ namespace BELLERO.Behaviours.BTM
                         message = Actor.eGenericMessage.eGenericMessage_EatingBlocContact;
                     }
 
-                    for (int localgridY = linemin; localgridY <= linemax; localgridY++)
+                    for (int localCol = colMin; localCol <= colMax; localCol++)
                     {
                         // Every block beneath the slime gets a contact message every frame it
                         // walks. The kind of message depends on the consistance, so plain slimes
                         // send a walking contact, fire ones burn and chocolate ones eat.
-                        m_owner.Level.BlocManager.sendMessageToBlocId(gridX - 1, localgridY, message, m_owner);
+                        m_owner.Level.BlocManager.sendMessageToBlocId(gridLine - 1, localCol, message, m_owner);
                     }
                 }
             }
