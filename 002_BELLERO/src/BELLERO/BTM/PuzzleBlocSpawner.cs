@@ -385,21 +385,21 @@ namespace BELLERO.BTM
         protected void _flagGridCellUnderActor(Actor _actor, Actor.eSpecialFlag _flag, bool _addFlag)
         {
             int idLine, idCol;
-            m_playerComponent.Level.BlocManager.getActorGridLocation(_actor, out idLine, out idCol);
+            m_playerComponent.Level.BlocManager.getActorGridLocation(_actor, out idCol, out idLine);
 
             // relatif au centre du cusor kernel, dans la matrice carré du kernel
-            idCol = m_cursorCenterKernelId + idCol - m_cursorIdLineOrigin;
-            idLine = m_cursorCenterKernelId + idLine - m_cursorIdColOrigin;
+            idLine = m_cursorCenterKernelId + idLine - m_cursorIdLineOrigin;
+            idCol = m_cursorCenterKernelId + idCol - m_cursorIdColOrigin;
 
-            if (idCol >= 0 && idCol < m_cursorKernelGridSize && idLine >= 0 && idLine < m_cursorKernelGridSize)
+            if (idLine >= 0 && idLine < m_cursorKernelGridSize && idCol >= 0 && idCol < m_cursorKernelGridSize)
             {
                 if (_addFlag)
                 {
-                    m_cursorKernelGrid[idCol, idLine].addFlag(_flag);
+                    m_cursorKernelGrid[idLine, idCol].addFlag(_flag);
                 }
                 else
                 {
-                    m_cursorKernelGrid[idCol, idLine].removeFlag(_flag);
+                    m_cursorKernelGrid[idLine, idCol].removeFlag(_flag);
                 }
             }
         }
@@ -618,13 +618,13 @@ namespace BELLERO.BTM
             int idCol, idLine;
             int numNeighbour = 0;
 
-            m_playerComponent.Level.BlocManager.getActorOffsetedGridLocationClamped(m_cursor, m_cursorOffsetx, m_cursorOffsety, out idLine, out idCol);
-            int curIdLine = idCol - m_cursorCenterKernelId;
+            m_playerComponent.Level.BlocManager.getActorOffsetedGridLocationClamped(m_cursor, m_cursorOffsetx, m_cursorOffsety, out idCol, out idLine);
+            int curIdLine = idLine - m_cursorCenterKernelId;
             int curIdCol;
 
             for (int l = 0; l < m_cursorKernelGridSize; l++)
             {
-                curIdCol = idLine - m_cursorCenterKernelId;
+                curIdCol = idCol - m_cursorCenterKernelId;
                 for (int c = 0; c < m_cursorKernelGridSize; c++)
                 {
                     act = m_cursorKernelGrid[l, c];
@@ -681,8 +681,8 @@ namespace BELLERO.BTM
                     for (int i = 0; i < 4; i++)
                     {
                         point = PieceDefVars.PieceLinkOffets[i];
-                        _off_idCol = point.X + idCol;
-                        _off_idLine = point.Y + idLine;
+                        _off_idLine = point.X + idLine;
+                        _off_idCol = point.Y + idCol;
 
                         kernelIdX = point.X + m_cursorCenterKernelId;
                         kernelIdY = point.Y + m_cursorCenterKernelId;
@@ -693,7 +693,7 @@ namespace BELLERO.BTM
                         {
                             cell.color = Color.Red;
                         }
-                        else if (m_playerComponent.Level.BlocManager.isBlocSlotOccupied(_off_idCol, _off_idLine) || _isBlocNotMaterializedYetAt(_off_idCol, _off_idLine))
+                        else if (m_playerComponent.Level.BlocManager.isBlocSlotOccupied(_off_idLine, _off_idCol) || _isBlocNotMaterializedYetAt(_off_idLine, _off_idCol))
                         {
                             cell.color = Color.Green;
                         }
