@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework.Input;
 using BELLERO.BTM;
 using BELLERO.Behaviours.BTM;
@@ -26,7 +25,7 @@ namespace BELLERO.Tests
         /// <summary>Loads a level of the Main group and waits until its entrance portal hands the player over.</summary>
         PlayerBehaviour play(string _level, int _puzzle = 1, int _lines = 0)
         {
-            if (!(bool)typeof(BELLERO.Managers.ResourcesLibrary).GetField("m_bLoaded", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(BELLERO.Managers.ResourcesLibrary.Instance))
+            if (!GameFixture.Field<bool>(BELLERO.Managers.ResourcesLibrary.Instance, "m_bLoaded"))
             {
                 m_game.ReachMainMenu();
             }
@@ -57,7 +56,7 @@ namespace BELLERO.Tests
 
         static string damage(PlayerBehaviour _player)
         {
-            return typeof(PlayerBehaviour).GetField("m_dammageState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_player).ToString();
+            return GameFixture.Field<object>(_player, "m_dammageState").ToString();
         }
 
         bool leaveBlocMode(PlayerBehaviour _player, Keys _key)
