@@ -337,14 +337,19 @@ namespace BELLERO.Managers.BTM
             {
                 string saveFileName = this._buildSavefileName(_saveName, container, -1);
 
-                // The old file is deleted before the new one is written, so a failure between the
-                // two steps leaves no save at all. Exceptions are swallowed.
-                if (container.FileExists(saveFileName))
-                    container.DeleteFile(saveFileName);
-                Stream stream = container.CreateFile(saveFileName);
+                // The new save is first written whole to a temporary file, and the old file is
+                // replaced only once that worked, so a full or removed device keeps the old save.
+                // Exceptions are swallowed.
                 byte[] data = ConvertStringToBytes(_saveContent, false);
+                Stream stream = container.CreateFile(saveFileName + ".tmp");
                 stream.Write(data, 0, data.Length);
                 stream.Close();
+                if (container.FileExists(saveFileName))
+                    container.DeleteFile(saveFileName);
+                stream = container.CreateFile(saveFileName);
+                stream.Write(data, 0, data.Length);
+                stream.Close();
+                container.DeleteFile(saveFileName + ".tmp");
                 container.Dispose();
             }
             catch (Exception)
@@ -363,12 +368,16 @@ namespace BELLERO.Managers.BTM
 
                 string saveFileName = _saveName;
 
-                if (container.FileExists(saveFileName))
-                    container.DeleteFile(saveFileName);
-                Stream stream = container.CreateFile(saveFileName);
                 byte[] data = ConvertStringToBytes(_saveContent, false);
+                Stream stream = container.CreateFile(saveFileName + ".tmp");
                 stream.Write(data, 0, data.Length);
                 stream.Close();
+                if (container.FileExists(saveFileName))
+                    container.DeleteFile(saveFileName);
+                stream = container.CreateFile(saveFileName);
+                stream.Write(data, 0, data.Length);
+                stream.Close();
+                container.DeleteFile(saveFileName + ".tmp");
                 container.Dispose();
             }
             catch (Exception)
