@@ -254,5 +254,19 @@ namespace BELLERO.Tests
                 LevelDataBase.Instance.reloadLevelUniverse();
             }
         }
+
+        [Fact]
+        public void AnExitPortalFlaggedGotoPlaysTheLevelItNames()
+        {
+            Level level = play("m02");
+            Actor exit = level.LayerPortal.members.OfType<Actor>().Single(a => a.getBehaviour("portal").getIntParameter("EntrancePortal") == 0);
+            Behaviour portal = exit.getBehaviour("portal");
+            portal.setStringParameter("SpecialFlag", "goto m01");
+            typeof(PortalBehaviour).GetMethod("_initSpecialFlag", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(portal, null);
+
+            level.MainPlayer.x = exit.getCenterX() - level.MainPlayer.width * 0.5f;
+            level.MainPlayer.y = exit.getCenterY() - level.MainPlayer.height * 0.5f;
+            Assert.True(m_game.RunUntil(() => m_game.State is PlayState state && state.Level != null && state.Level.Name == "m01", 300));
+        }
     }
 }

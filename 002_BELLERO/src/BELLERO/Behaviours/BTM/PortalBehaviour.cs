@@ -479,10 +479,8 @@ namespace BELLERO.Behaviours.BTM
 						}
 						else
 						{
-							// Only flag None goes through stats, save and results. Quit, buy and
-							// main menu leave without saving stats, and other flags that reach
-							// here, such as GoToLevel, have no branch and stay in Closing at scale
-							// 0.
+							// Only flag None goes through stats, save and results. Quit, buy, main
+							// menu and go-to-level leave without saving stats.
 							if (m_specialFlag == eSpecialFlag.eSpecialFlag_None)
 							{
 								_updateLevelstatsAndSave();
@@ -506,6 +504,11 @@ namespace BELLERO.Behaviours.BTM
 								else if (m_specialFlag == eSpecialFlag.eSpecialFlag_MainMenu)
 								{
 									org.flixel.FlxG.fade.start(Microsoft.Xna.Framework.Color.Black, 1.0f, new EventHandler<org.flixel.FlxEffectCompletedEvent>(_onMainMenu), true, true);
+									m_portalState = ePortalState.ePortalState_Closed;
+								}
+								else if (m_specialFlag == eSpecialFlag.eSpecialFlag_GoToLevel)
+								{
+									org.flixel.FlxG.fade.start(Microsoft.Xna.Framework.Color.Black, 1.0f, new EventHandler<org.flixel.FlxEffectCompletedEvent>(_onGoToLevel), true, true);
 									m_portalState = ePortalState.ePortalState_Closed;
 								}
 							}
@@ -752,6 +755,15 @@ namespace BELLERO.Behaviours.BTM
 			{
 				m_bFadeComplete = true;
 				m_owner.Level.returnToMainMenu(false);
+			}
+		}
+
+		protected void _onGoToLevel(object _sender, EventArgs _e)
+		{
+			if (m_bFadeComplete == false)
+			{
+				m_bFadeComplete = true;
+				org.flixel.FlxG.state = new PlayState(LauncherState.PlayOnStart, LauncherState.AllowEdit, m_specialArgs, m_owner.Level.Group);
 			}
 		}
 
