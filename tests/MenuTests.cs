@@ -245,6 +245,8 @@ namespace BELLERO.Tests
             try
             {
                 SettingsState before = start(new SettingsState(4));
+                MainMenuEntry named = new MainMenuEntry(0, new BelleroGroup(), new BELLERO.Tween.TweenManager(), MainMenuEntry.eType.Language, "TXT_LANGUAGE");
+                Assert.Equal(TextDataBase.Instance.getText("TXT_LANGUAGE") + " EN", GameFixture.Field<FlxText>(named, "m_text").text);
                 m_game.Press(Keys.Right);
                 m_game.Press(Keys.Space);
                 Assert.True(m_game.RunUntil(() => m_game.State is SettingsState && m_game.State != before));

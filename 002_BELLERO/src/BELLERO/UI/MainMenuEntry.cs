@@ -244,6 +244,11 @@ namespace BELLERO.UI
                             break;
                         }
                     }
+                    // A main text set above is shown again, now with the selected code.
+                    if (m_mainText != null)
+                    {
+                        _customizeTextDependingType();
+                    }
                     break;
             }
 
@@ -289,9 +294,10 @@ namespace BELLERO.UI
                     m_text.text = TextDataBase.Instance.getText("TXT_NO_STORAGE_MODE");
                 }
             }
-            else if (m_type == eType.Language)
+            else if (m_type == eType.Language && m_arraySubListOrNil != null)
             {
-                // Assumes the list was built in the constructor; only the Language type has one.
+                // The list is built in the constructor after any main text is set; until then
+                // the label stays as it is.
                 m_text.text = m_mainText + " " + m_arraySubListOrNil[m_arraySubListSelection].ToUpper();
             }
         }
