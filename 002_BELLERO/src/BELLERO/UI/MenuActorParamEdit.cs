@@ -112,8 +112,8 @@ namespace BELLERO.UI
 
 
         /// <summary>
-        /// An actor without behaviour parameters gets a red flash and the menu stays hidden;
-        /// m_tweakingActor is still replaced.
+        /// An actor without editable behaviour parameters gets a red flash and the menu stays
+        /// hidden; m_tweakingActor is still replaced.
         /// </summary>
         public void tweakActor(Actor _actor)
         {
@@ -124,6 +124,10 @@ namespace BELLERO.UI
             {
                 m_behaviourCount = _actor.Behaviours.Count;
                 _initBehaviourParamList();
+            }
+
+            if (m_tweakingActor.HasBehavioursParams && m_listBehaviourParams.Count > 0)
+            {
                 _updateTexts();
                 _showHide(true);
             }
@@ -184,16 +188,16 @@ namespace BELLERO.UI
         }
 
         /// <summary>
-        /// Each setter runs only when the typed value differs from the stored one. Convert.ToInt32
-        /// and Convert.ToSingle throw FormatException on text such as "" or "-".
+        /// Each setter runs only when the typed value differs from the stored one. A number that
+        /// does not parse, such as "" or "-", leaves the parameter as it was.
         /// </summary>
         protected void _setParamValueDependingTypeId(int _behaviourId, int _typeId, string _paramId, string _paramValue)
         {
             if (_typeId == 0)
             {
                 var l_curVal = m_tweakingActor.Behaviours[_behaviourId].getIntParameter(_paramId);
-                var l_newVal = Convert.ToInt32(_paramValue);
-                if(l_curVal != l_newVal)
+                int l_newVal;
+                if(int.TryParse(_paramValue, out l_newVal) && l_curVal != l_newVal)
                 {
                     m_tweakingActor.Behaviours[_behaviourId].setIntParameter(_paramId, l_newVal);
                 }
@@ -201,8 +205,8 @@ namespace BELLERO.UI
             if (_typeId == 1)
             {
                 var l_curVal = m_tweakingActor.Behaviours[_behaviourId].getFloatParameter(_paramId);
-                var l_newVal = Convert.ToSingle(_paramValue);
-                if(l_curVal != l_newVal)
+                float l_newVal;
+                if(float.TryParse(_paramValue, out l_newVal) && l_curVal != l_newVal)
                 {
                     m_tweakingActor.Behaviours[_behaviourId].setFloatParameter(_paramId, l_newVal);
                 }
@@ -392,8 +396,9 @@ namespace BELLERO.UI
             else if (InputManager.IsNewMinusKeyPress())
             {
                 // Minus restarts the value as a lone sign, so a negative number must be typed sign
-                // first.
+                // first; the digits after it are appended.
                 m_paramValue.text = "-";
+                m_bEraseValue = false;
             }
         }
 
@@ -409,13 +414,14 @@ namespace BELLERO.UI
             else if (InputManager.IsNewMinusKeyPress())
             {
                 m_paramValue.text = "-";
+                m_bEraseValue = false;
             }
             else if(InputManager.IsNewFloatDotKeyPress())
             {
                 // A dot is appended only to non-empty text.
                 if (m_paramValue.text.Length > 0)
                 {
-                    if (!m_paramValue.text.Contains(','))
+                    if (!m_paramValue.text.Contains('.'))
                     {
                         m_paramValue.text += ".";
                     }
